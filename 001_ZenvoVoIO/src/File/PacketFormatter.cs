@@ -1,0 +1,68 @@
+using System;
+using ZenvoVo.Core;
+using ZenvoVo.Core.Format;
+using ZenvoVo.Core.Transport;
+
+namespace ZenvoVo.IO.File
+{
+	/// <summary>
+	/// Converts raw packet bytes into the bytes the writers store. Text forms come out as ASCII
+	/// bytes.
+	/// </summary>
+	public class PacketFormatter : IPacketFormatter<IPacket>
+	{
+		/// <summary>
+		/// Gets or sets the byte conversion type.
+		/// </summary>
+		public ByteConversionTypes ConversionType { get; set; }
+
+		/// <summary>
+		/// Delimiter based formatted to a byte array based upon <see cref="ByteConversionTypes" />.
+		/// <see cref="ByteConversionTypes.ASCII" /> and <see cref="ByteConversionTypes.FormattedDecimalString" />
+		/// using ASCII representation format bytes.
+		/// </summary>
+		/// <param name="packet"></param>
+		/// <param name="delimeter"></param>
+		/// <returns></returns>
+		/// <exception cref="ArgumentOutOfRangeException"></exception>
+		public virtual byte[] Format(IPacket packet, string delimeter)
+		{
+			// A packet goes through the same conversion as the byte[] overload.
+			var bytes = packet.GetBytes();
+			return Format(bytes, delimeter);
+		}
+
+		/// <summary>
+		/// Delimiter based formatted to a byte array based upon <see cref="ByteConversionTypes" />.
+		/// <see cref="ByteConversionTypes.ASCII" /> and <see cref="ByteConversionTypes.FormattedDecimalString" />
+		/// using ASCII representation format bytes.
+		/// </summary>
+		/// <param name="bytes"></param>
+		/// <param name="delimeter"></param>
+		/// <returns></returns>
+		public virtual byte[] Format(byte[] bytes, string delimeter)
+		{
+			switch (ConversionType)
+			{
+				// None returns the input array itself rather than a copy.
+				case ByteConversionTypes.None:
+					return bytes;
+				// FormattedDecimalString is produced by ByteArrayToBCDString, while Dec uses
+				// ByteArrayToDecString.
+				case ByteConversionTypes.FormattedDecimalString:
+					return bytes.ByteArrayToBCDString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+				case ByteConversionTypes.Dec:
+					return bytes.ByteArrayToDecString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+				case ByteConversionTypes.Hex:
+					return bytes.ByteArrayToHexString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+				// Both spellings of the ASCII member share one branch.
+				case ByteConversionTypes.Ascii:
+				case ByteConversionTypes.ASCII:
+					return bytes.ByteArrayToASCIIString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+				// Any other ConversionType value throws instead of passing the bytes through.
+				default:
+					throw new ArgumentOutOfRangeException();
+			}
+		}
+	}
+}
