@@ -53,7 +53,7 @@ namespace ZenvoVo.Phoenix
             }
 
             // Duplicates and empty names are dropped so each port is opened by only one probe.
-            List<string> ports = SerialLibrary.GetAvailablePorts(PortFilters.Usb | PortFilters.Native, SerialLibraries.Unmanaged)
+            List<string> ports = SerialLibrary.GetAvailablePorts(PortFilters.None, SerialLibraries.Microsoft)
                 .Distinct()
                 .Where(x => !string.IsNullOrEmpty(x))
                 .ToList();
@@ -125,7 +125,7 @@ namespace ZenvoVo.Phoenix
         /// </summary>
         public static IEnumerable<string> FindDevices(Action<IOErrorEventArgs> onError = null, IProgressMonitor monitor = null)
         {
-            List<string> ports = SerialLibrary.GetAvailablePorts(PortFilters.Usb | PortFilters.Native, SerialLibraries.Unmanaged)
+            List<string> ports = SerialLibrary.GetAvailablePorts(PortFilters.None, SerialLibraries.Microsoft)
                 .Distinct()
                 .Where(x => !string.IsNullOrEmpty(x))
                 .ToList();

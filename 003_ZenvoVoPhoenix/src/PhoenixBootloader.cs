@@ -137,7 +137,7 @@ namespace ZenvoVo.Phoenix
             catch (Exception ex)
             {
                 Log.FatalFormat("Failed to complete flash update: {0}", ex.Message);
-                return AppReturnCode.Error;
+                return ReturnCode.Error;
             }
             finally
             {

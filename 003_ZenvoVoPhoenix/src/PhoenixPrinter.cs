@@ -11,7 +11,6 @@ using ZenvoVo.Core.Logging;
 using ZenvoVo.Core.Format;
 using ZenvoVo.Phoenix.Internal;
 using ZenvoVo.Phoenix.Flashing;
-using ZenvoVo.Phoenix.Flashing.Map;
 using ZenvoVo.Phoenix.GamingTicket;
 using ZenvoVo.IO;
 using ZenvoVo.IO.UART;
@@ -1262,7 +1261,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="baudRate"></param>
         internal static SerialPortBuilder MakeBuilder(string serialPort, int baudRate = 19200) => 
             new SerialPortBuilder(serialPort)
-                .SetUartLibrary(SerialLibraries.Native)
+                .SetUartLibrary(SerialLibraries.Microsoft)
                 .SetBaudRate(baudRate)
                 .SetReadTimeout(TimeSpan.FromMilliseconds(1500))
                 .SetReadDelay(TimeSpan.Zero);
@@ -1818,7 +1817,7 @@ namespace ZenvoVo.Phoenix
         /// <returns><c>true</c> if this instance is quadavik pre sentry keyword enabled; otherwise, <c>false</c>.</returns>
         public bool GetQuadavikPreSentryKeywordEnabled()
         {
-            if (!PhoenixBugMap.SupportsQuadavikPreSentryKeyword(CheckRevlev()))
+            if (!PhoenixBugMap.SupportsBanillaPreSentryKeyword(CheckRevlev()))
             {
                 Log.Error("Unit does not support Quadavik Pre-Sentry Keyword. Command requires U33 v1.0 or higher.");
                 return false;
@@ -1837,7 +1836,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="enabled">If set to <c>true</c> enabled.</param>
         public ReturnCode SetQuadavikPreSentryKeywordEnabled(bool enabled)
         {
-            if (!PhoenixBugMap.SupportsQuadavikPreSentryKeyword(CheckRevlev()))
+            if (!PhoenixBugMap.SupportsBanillaPreSentryKeyword(CheckRevlev()))
             {
                 Log.Error("Unit does not support Quadavik Pre-Sentry Keyword. Command requires U33 v1.0 or higher.");
                 return ReturnCode.FeatureNotSupportForVersion;

@@ -258,7 +258,7 @@ namespace PhoenixTools
                 Settings.Default.LOGO_ROOT = logoDirectory;
             }
 
-            var sampleLogo = Properties.Resources.sample_logo;
+            var sampleLogo = PhoenixTools.Properties.Resources.sample_logo;
 
             try
             {

@@ -214,7 +214,7 @@ public class ConfigurationWrapper
         //Pre sentry keyword enabled
         if (PhoenixBugMap.SupportsBanillaPreSentryKeyword(revision))
         {
-            var hideBanillaEnabled = await printer.GetBanillaPreKeywordEnabledAsync();
+            var hideBanillaEnabled = await printer.GetQuadavikPreKeywordEnabledAsync();
             config.HidePreParsingKeyIctFirstLine = hideBanillaEnabled ? "Enabled" : "Disabled";
         }
         else

@@ -142,7 +142,7 @@ namespace PhoenixTools
 
                 // The previous port is passed to the search, and the result replaces it; empty or
                 // null means nothing was found.
-                CurrentPort = await Discovery.FindDeviceAsync(DeviceTypes.Printer, reporter, CurrentPort,
+                CurrentPort = await Discovery.FindDeviceAsync(DeviceTypes.Phoenix, reporter, CurrentPort,
                     o =>
                     {
                         badPorts.Add(o);
@@ -151,7 +151,7 @@ namespace PhoenixTools
                 if (string.IsNullOrEmpty(CurrentPort))
                 {
                     // Application could be in bootloader mode...
-                    CurrentPort = await Discovery.FindDeviceAsync(DeviceTypes.Bootloader, reporter, CurrentPort);
+                    CurrentPort = await Discovery.FindDeviceAsync(DeviceTypes.PhoenixBootloader, reporter, CurrentPort);
 
                     if (!string.IsNullOrEmpty(CurrentPort))
                     {

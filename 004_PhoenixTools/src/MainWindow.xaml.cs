@@ -78,17 +78,17 @@ namespace PhoenixTools
             string title = base.Title;
             // The flags are checked by priority: EnableInstaller, then DealerTools, then Basic.
             // Only one mode name is appended to the versioned title.
-            if (mode.HasFlag(ToolsModes.EnableInstaller))
+            if (mode.HasFlag(ToolsModes.FactoryMode))
             {
-                Title = title + " " + ToolsModes.EnableInstaller.GetEnumName();
+                Title = title + " " + ToolsModes.FactoryMode.GetEnumName();
             }
-            else if (mode.HasFlag(ToolsModes.DealerTools))
+            else if (mode.HasFlag(ToolsModes.ServiceCenterMode))
             {
-                Title = title + " " + ToolsModes.DealerTools.GetEnumName();
+                Title = title + " " + ToolsModes.ServiceCenterMode.GetEnumName();
             }
-            else if (mode.HasFlag(ToolsModes.Basic))
+            else if (mode.HasFlag(ToolsModes.CustomerMode))
             {
-                Title = title + " " + ToolsModes.Basic.GetEnumName();
+                Title = title + " " + ToolsModes.CustomerMode.GetEnumName();
             }
             else
             {
@@ -209,7 +209,7 @@ namespace PhoenixTools
             }
             // An Opto clock value is shifted by 12 hours before display. For example, 03:15 read
             // from the printer becomes 15:15, shown as "03:15 PM".
-            if (format == RTCFormat.Opto)
+            if (format == RTCFormat.PM)
             {
                 time = time.AddHours(12);
             }
@@ -290,7 +290,7 @@ namespace PhoenixTools
                 if (printer == null)
                 {
                     Logger.Info("Discovery printer is null");
-                    this.CurrentFirmware = Resources.NOT_CONNECTED;
+                    this.CurrentFirmware = Properties.Resources.NOT_CONNECTED;
                     this.SerialNumber = string.Empty;
                     const string findPrinterNotes = "If your Phoenix is in USB Printer mode, flip dip switch 2 to the off position and reboot printer before using this tool.";
                     // This is inserted at the front so the USB printer-mode hint heads the dialog,
@@ -320,7 +320,7 @@ namespace PhoenixTools
                     // The calibration number is read only when the access level includes
                     // DealerTools. Otherwise CalibrationNumber is left unchanged.
                     var tools = await Authorizer.GetAccessLevel(false);
-                    if (tools.HasFlag(ToolsModes.DealerTools))
+                    if (tools.HasFlag(ToolsModes.ServiceCenterMode))
                     {
                         var calibration = await printer.ReadSecurityNumberAsync();
                         this.CalibrationNumber = calibration.AdjustedString;
@@ -410,7 +410,7 @@ namespace PhoenixTools
 
         private async void Menu_OnLicenses_Clicked(object sender, EventArgs e)
         {
-            await this.ShowMessageAsync(Resources.STR_LICENSES, Resources.LICENSES);
+            await this.ShowMessageAsync(Properties.Resources.STR_LICENSES, Properties.Resources.LICENSES);
         }
 
         private async void Menu_OnLoadConfig_Clicked(object sender, EventArgs e)
@@ -491,12 +491,12 @@ namespace PhoenixTools
 
             if (code == ReturnCode.OK)
             {
-                await this.ShowMessageAsync(Resources.CONFIG_SAVE_TITLE,
-                    Resources.CONFIG_MSG_SAVE_OKAY, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
+                await this.ShowMessageAsync(Properties.Resources.CONFIG_SAVE_TITLE,
+                    Properties.Resources.CONFIG_MSG_SAVE_OKAY, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
             }
             else
             {
-                await this.ShowMessageAsync(Resources.CONFIG_ERR_TITLE, string.Format(Resources.CONFIG_MSG_SAVE_FMT_ERR, code.GetEnumName()), MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
+                await this.ShowMessageAsync(Properties.Resources.CONFIG_ERR_TITLE, string.Format(Properties.Resources.CONFIG_MSG_SAVE_FMT_ERR, code.GetEnumName()), MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
             }
         }
 
@@ -509,7 +509,7 @@ namespace PhoenixTools
         {
             try
             {
-                Process.Start(Resources.HELP_MANUAL);
+                Process.Start(Properties.Resources.HELP_MANUAL);
             }
             catch (Exception ex)
             {
@@ -520,7 +520,7 @@ namespace PhoenixTools
 
         private void Menu_OnReleaseNotes_Clicked(object sender, EventArgs e)
         {
-            Process.Start(Resources.PHOENIX_WEB_PAGE);
+            Process.Start(Properties.Resources.PHOENIX_WEB_PAGE);
         }
 
         private async void Menu_OnCheckForUpdates_Clicked(object sender, EventArgs e)
@@ -548,7 +548,7 @@ namespace PhoenixTools
                     else
                     {
                         Logger.Info("No update available at this time");
-                        await this.ShowMessageAsync(Resources.HELP_UP_TO_DATE, Resources.HELP_UPDATE_LATEST, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
+                        await this.ShowMessageAsync(Properties.Resources.HELP_UP_TO_DATE, Properties.Resources.HELP_UPDATE_LATEST, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
                     }
 
                     return;
@@ -558,7 +558,7 @@ namespace PhoenixTools
             }
             catch (Exception ex)
             {
-                await this.ShowMessageAsync(Resources.ERROR, Resources.HELP_UPDATE_FAILURE, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
+                await this.ShowMessageAsync(Properties.Resources.ERROR, Properties.Resources.HELP_UPDATE_FAILURE, MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
             }
         }
 
@@ -589,7 +589,7 @@ namespace PhoenixTools
             // ended.
             if (discovery.Printer != null)
             {
-                var controller = await this.ShowProgressAsync(Resources.SHUTTIND_DOWN, Resources.ONE_MOMENT);
+                var controller = await this.ShowProgressAsync(Properties.Resources.SHUTTIND_DOWN, Properties.Resources.ONE_MOMENT);
                 discovery.Printer.Close();
                 discovery.Printer.Dispose();
                 await controller.CloseAsync();
@@ -699,7 +699,7 @@ namespace PhoenixTools
             var special = specials
                 .FirstOrDefault(t => lowercaseRevlevString.Contains(t.GetEnumName().ToLower()));
             // A result of Message is mapped to the last declared Specials value.
-            special = special == Specials.Message ? specials.Last() : special;
+            special = special == Specials.SEN2 ? specials.Last() : special;
 
             foreach (var screen in this.ControlScreens)
             {
@@ -721,9 +721,9 @@ namespace PhoenixTools
                     // printer's RevLev meets that minimum or the entry uses Revlev.Invalid, which
                     // accepts any revision.
                     var visibility = screen.SupportedSpecials
-                            .Any(supported => supported.Special == special &&
-                                                (revlev >= supported.Revlev ||
-                                                 supported.Revlev == Revlev.Invalid));
+                            .Any(supported => supported.special == special &&
+                                                (revlev >= supported.firstSupportedVersion ||
+                                                 supported.firstSupportedVersion == Revlev.Invalid));
                     screen.Visibility = visibility ? Visibility.Visible : Visibility.Collapsed;
                 }
             }

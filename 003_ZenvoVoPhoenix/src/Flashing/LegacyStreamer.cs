@@ -5,14 +5,10 @@ using System.Threading;
 
 using ZenvoVo.Core;
 using ZenvoVo.Core.Logging;
-using ZenvoVo.Core.Parser;
 using ZenvoVo.Core.Transport;
 using ZenvoVo.Core.Utilities;
 using ZenvoVo.IO.SerialDevice;
-using ZenvoVo.Phoenix.Flashing.Map;
-using ZenvoVo.Phoenix.Flashing.Parser;
 using ZenvoVo.Phoenix.Internal;
-using ZenvoVo.Phoenix.Responses;
 
 namespace ZenvoVo.Phoenix.Flashing
 {

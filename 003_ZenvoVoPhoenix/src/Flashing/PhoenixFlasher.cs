@@ -1,10 +1,7 @@
 using ZenvoVo.Core;
 using ZenvoVo.Core.Logging;
-using ZenvoVo.Core.Parser;
 using ZenvoVo.Phoenix.Flashing;
-using ZenvoVo.Phoenix.Flashing.Parser;
 using ZenvoVo.Phoenix.Internal;
-using ZenvoVo.Phoenix.Flashing.Map;
 using System;
 using System.Linq;
 using ZenvoVo.Core.Flashing;
@@ -12,7 +9,6 @@ using ZenvoVo.Core.Transport;
 using ZenvoVo.Core.Utilities;
 using ZenvoVo.Dongle;
 using ZenvoVo.IO.SerialDevice;
-using static ZenvoVo.Phoenix.Flashing.BootloaderProvider;
 using ZenvoVo.IO.UART;
 
 namespace ZenvoVo.Phoenix.Flashing
@@ -128,7 +124,7 @@ namespace ZenvoVo.Phoenix.Flashing
         /// </summary>
         private ReturnCode BigUpgrade()
         {
-            if (!this.Library.AllowBaseToUniversalUpdates)
+            if (!Library.AllowBaseToUniversalUpdates)
             {
                 Log.Warn("Not allowed to flash update from base to universal firmware.");
                 return ReturnCode.Incompatible;
@@ -267,7 +263,7 @@ namespace ZenvoVo.Phoenix.Flashing
             var result = Authorizer.GetAccessLevel();
             // With this access flag, the trailer check is skipped and the firmware is labelled
             // with the printer's own model.
-            if (result.Result.HasFlag(ToolsModes.Hack))
+            if (result.Result.HasFlag(ToolsModes.DeveloperMode))
             {
                 Log.Info("User is authorized to override firmware update");
                 // every thing good allow old firmware to be uploaded

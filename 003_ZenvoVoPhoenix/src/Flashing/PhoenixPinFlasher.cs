@@ -8,16 +8,12 @@ using System.Threading.Tasks;
 using ZenvoVo.Core;
 using ZenvoVo.Core.Flashing;
 using ZenvoVo.Core.Logging;
-using ZenvoVo.Core.Parser;
 using ZenvoVo.Core.Transport;
 using ZenvoVo.Core.Utilities;
 using ZenvoVo.IO.SerialDevice;
 using ZenvoVo.Phoenix.Internal;
 using ZenvoVo.Phoenix.PhonePins;
-using ZenvoVo.Phoenix.Requests;
-using ZenvoVo.Phoenix.Responses;
 
-using static ZenvoVo.Phoenix.Flashing.BootloaderProvider;
 
 
 namespace ZenvoVo.Phoenix.Flashing

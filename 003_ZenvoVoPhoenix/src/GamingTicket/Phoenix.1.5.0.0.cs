@@ -1001,7 +1001,6 @@ namespace ZenvoVo.Phoenix.Flashing
     using ZenvoVo.Core.Logging;
     using ZenvoVo.Core.Transport;
     using ZenvoVo.Core.Utilities;
-    using ZenvoVo.Phoenix.Flashing.Map;
     using ZenvoVo.Phoenix.Internal;
     using ZenvoVo.IO;
     using ZenvoVo.IO.SerialDevice;

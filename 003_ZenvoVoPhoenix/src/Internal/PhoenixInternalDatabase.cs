@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using ZenvoVo.Core.Logging;
 using SQLite;
 using System.Threading;
@@ -64,13 +65,13 @@ namespace ZenvoVo.Phoenix.Internal
                     return;
                 }
 
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 _mConnection = new SQLiteAsyncConnection(path, true);
-                // Table creation is started but not awaited, so the constructor returns before it
-                // finishes.
+                // Table creation is waited for, so that a record saved right after finds the table.
                 _mConnection.CreateTableAsync<FlashUpdateRecord>().ContinueWith(results =>
                 {
                     Log.Info("Table created");
-                });
+                }).Wait();
 
                 Log.Info("Successfully connected to internal database");
             }

@@ -340,7 +340,7 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
 
         if (PhoenixBugMap.SupportsBanillaPreSentryKeyword(revision))
         {
-            await _printer.SetBanillaPreKeywordEnabledAsync(LoadedConfiguration.HideBanillaPreSentryKeyword);
+            await _printer.SetQuadavikPreKeywordEnabledAsync(LoadedConfiguration.HideBanillaPreSentryKeyword);
         }
 
         if (PhoenixBugMap.SupportsMinuteResolutionTimestamp(revision))

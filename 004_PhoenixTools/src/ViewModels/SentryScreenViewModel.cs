@@ -72,7 +72,7 @@ namespace PhoenixTools.ViewModels
             {
                 // Null is treated as a disabled multiline config, so every keyword is reloaded
                 // from it.
-                config = new MultilineParsingConfig(false);
+                config = new MultilineParsingConfig(false, null, null);
             }
 
             // This is set before PreParsingKeyword is loaded, so its setter checks the previous

@@ -112,7 +112,7 @@ public class BaseScreen : UserControl, INotifyPropertyChanged
     {
         get
         {
-            return ToolsModes.BASIC;
+            return ToolsModes.CustomerMode;
         }
 
         protected set

@@ -66,7 +66,7 @@ public partial class FlashUpdateScreen : BaseScreen
         {
             Logger.Info("Serial number found to be: {0}",  string.IsNullOrEmpty(sn) ? "empty" : sn);
             var accessLevel = await Authorizer.GetAccessLevel(true);
-            if (accessLevel.HasFlag(ToolsModes.FACTORY))
+            if (accessLevel.HasFlag(ToolsModes.FactoryMode))
             {
                 //Prompt the dialog for serialised factory updates
                 Logger.Info("Factory mode found, starting serial number entry");

@@ -80,7 +80,7 @@ namespace PhoenixTools.Views
             
             // "Fully Operational" appears only when both fatal and non-fatal flags are NONE.
             // Otherwise each ErrorList entry gets its own line.
-            if (model.FatalErrors == FatalErrors.NONE && model.NonFatalErrors == NonFatalErrors.NONE) ErrorCodes.Add("Fully Operational");
+            if (model.FatalErrors == FatalErrors.None && model.NonFatalErrors == NonFatalErrors.None) ErrorCodes.Add("Fully Operational");
             else
             {
                 foreach (string s in model.ErrorList)
@@ -102,7 +102,7 @@ namespace PhoenixTools.Views
             Dipswitches.Clear();
             // Every member except All_OFF becomes a row. HasFlag reports On only when all of a
             // member's bits are set in the switch state.
-            foreach (var @as in Enum.GetValues(typeof(DipSwitches)).Cast<DipSwitches>().ToList().Where(x => x != DipSwitches.All_OFF))
+            foreach (var @as in Enum.GetValues(typeof(DipSwitches)).Cast<DipSwitches>().ToList().Where(x => x != DipSwitches.None))
             {
                 Dipswitches.Add(new DipState()
                 {

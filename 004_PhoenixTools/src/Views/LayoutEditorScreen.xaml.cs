@@ -235,9 +235,9 @@ namespace PhoenixTools.Views
 
         private void FillTicketEditors(ICollection<TicketLayoutEditorControl> tickets)
         {
-            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Winning));
-            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Voucher));
-            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Cashless));
+            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Coin));
+            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Note));
+            tickets.Add(new TicketLayoutEditorControl(GamingTicketTypes.Payout));
             // MPrinter is read when the event fires, so the test print goes to the printer
             // connected at that moment. Nothing happens if there is none.
             tickets.ToList().ForEach(x => x.OnTestPrintRequested += (o, t) => MPrinter?.TestPrintTicket((GamingTicketTypes)t));

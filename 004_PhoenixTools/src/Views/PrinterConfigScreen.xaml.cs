@@ -9,7 +9,6 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using MahApps.Metro.SimpleChildWindow;
 using PhoenixTools.Controls;
-using PhoenixTools.Resources;
 using ZenvoVo.Core;
 using ZenvoVo.Dongle;
 using ZenvoVo.Phoenix;
@@ -164,7 +163,7 @@ namespace PhoenixTools.Views
                 return await Task.FromResult(ReturnCode.IllegalArgument);
             }
 
-            return await printer.SetBanillaSNLockedAsync(enable);
+            return await printer.SetQuadavikSNLockedAsync(enable);
         }
 
         // Show default button
@@ -557,7 +556,7 @@ namespace PhoenixTools.Views
             // value.
             if (BanillaSNLockSupported)
             {
-                result = await printer.GetBanillaSNLockedAsync();
+                result = await printer.GetQuadavikSNLockedAsync();
                 banillaSnToggle.IsOn = result == ReturnCode.Enabled;
             }
             

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using ZenvoVo.Core;
 using ZenvoVo.Core.Logging;
 using ZenvoVo.Phoenix.GamingTicket;
 using PhoenixTools.ViewModels;
@@ -28,9 +29,9 @@ namespace PhoenixTools.Views
             this.DataContext = _viewModel = new SentryScreenViewModel();
             SupportedSpecials = new List<(Specials Special, Revlev Revlev)>
             {
-                (Specials.Version2, new Revlev(1, 2)),
-                (Specials.Version3, new Revlev(1, 0)),
-                (Specials.Version4, new Revlev(1, 0)),
+                (Specials.SEN2, new Revlev(1, 2)),
+                (Specials.U33, new Revlev(1, 0)),
+                (Specials.U34, new Revlev(1, 0)),
             };
 
             var mainWindow = Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow;
@@ -87,7 +88,7 @@ namespace PhoenixTools.Views
                 await _viewModel.UpdateMultilineConfiguration(configMulti);
             }
 
-            _viewModel.IsHidePreSentryKeySupported = PhoenixBugMap.SupportsQuadavikPreSentryKeyword(await printer.GetRevlevAsync());
+            _viewModel.IsHidePreSentryKeySupported = PhoenixBugMap.SupportsBanillaPreSentryKeyword(await printer.GetRevlevAsync());
             if (_viewModel.IsHidePreSentryKeySupported)
             {
                 _viewModel.HidePreSentryKey = await printer.GetQuadavikPreKeywordEnabledAsync();
@@ -153,7 +154,7 @@ namespace PhoenixTools.Views
 
                     // The dupe-word settings are merged into the multi-line config, so the single
                     // SetSentryConfig2 call below writes both.
-                    configMulti.CombineExtendedConfig(dupesConfig);
+                    configMulti = dupesConfig;
                 }
 
                 Log.Debug("SentryPayoutConfig: " + configMulti);
@@ -164,6 +165,7 @@ namespace PhoenixTools.Views
                 if (configMulti != printer.GetSentryConfig2() && configMulti.PreParsingKey != "XXXXXXXXXXXXXXXX")
                 {
                     result = printer.SetSentryConfig2(configMulti);
+                    if (result == ReturnCode.Success && _viewModel.IsSentryDupesConfig2Supported) result = printer.SetSentryConfig2Dupes(configMulti);
                     Log.Debug("SetSentryConfig2 returned: " + result);
 
                     if (result != ReturnCode.Success)

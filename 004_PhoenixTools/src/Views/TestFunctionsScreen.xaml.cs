@@ -45,7 +45,7 @@ namespace PhoenixTools.Views
                 Logger.Error("No printer connected, cannot test coin in ticket");
                 return;
             }
-            MPrinter.TestPrintTicket(GamingTicketTypes.GtCoinIn);
+            MPrinter.TestPrintTicket(GamingTicketTypes.Coin);
         }
 
         private void btnNoteIn_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -55,7 +55,7 @@ namespace PhoenixTools.Views
                 Logger.Error("No printer connected, cannot test note in ticket");
                 return;
             }
-            MPrinter.TestPrintTicket(GamingTicketTypes.GtNoteIn);
+            MPrinter.TestPrintTicket(GamingTicketTypes.Note);
         }
 
         private void btnPayout_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -65,7 +65,7 @@ namespace PhoenixTools.Views
                 Logger.Error("No printer connected, cannot test payout ticket");
                 return;
             }
-            MPrinter.TestPrintTicket(GamingTicketTypes.GtPayout);
+            MPrinter.TestPrintTicket(GamingTicketTypes.Payout);
         }
 
         private void btnFullCut_Click(object sender, System.Windows.RoutedEventArgs e)
@@ -137,7 +137,7 @@ namespace PhoenixTools.Views
         {
             // The card is already collapsed on load outside service center mode. This check still
             // blocks the action if the handler runs anyway.
-            if (!AccessMode.Has(ToolsModes.ServiceCenter))
+            if (!AccessMode.Has(ToolsModes.ServiceCenterMode))
             {
                 Logger.Error("Not in service center mode, cannot set serial number");
                 return;
@@ -255,7 +255,7 @@ namespace PhoenixTools.Views
         private async void TestFunctionsScreen_OnLoaded(object sender, System.Windows.RoutedEventArgs e)
         {
             AccessMode = await Authorizer.GetAccessLevel(true);
-            setSerialNumberCard.Visibility = AccessMode.Has(ToolsModes.ServiceCenter) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+            setSerialNumberCard.Visibility = AccessMode.Has(ToolsModes.ServiceCenterMode) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
         }
     }
 }
