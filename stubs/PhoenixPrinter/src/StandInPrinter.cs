@@ -407,6 +407,11 @@ public sealed class StandInPrinter : IDisposable
 
     private void On(int key, Func<byte[], byte[]> handler) => _handlers[key] = handler;
 
+    /// <summary>
+    /// A stored value: <paramref name="set"/> stores its arguments (of <paramref name="length"/>
+    /// bytes, 0 for any, passing <paramref name="valid"/>) and <paramref name="get"/> returns them;
+    /// with get == set the value can only be set.
+    /// </summary>
     private void Pair(int set, int get, int length, Func<byte[], bool> valid, params byte[] initial)
     {
         Settings[get] = initial;
