@@ -1979,12 +1979,12 @@ namespace ZenvoVo.Phoenix
             p.Add(0x30);
 
             IPacket response = SerialDevice.SendCommand(p);
-            // A raw data reply is required, and its translation by TranslatePacketResponse becomes
-            // the result.
+            // A raw data reply is required; its byte is 0 while the printer is not calibrated.
             if (response.GetPacketType() != PacketTypes.Unknown)
                 return ReturnCode.Timeout;
 
-            return TranslatePacketResponse(response);
+            var b = ParserFactory.Instance.Create<PacketedByte>().Parse(response);
+            return (b.Value ?? 0) == 0 ? ReturnCode.RETURN_CODE_CALIBRATION_ERROR : ReturnCode.OK;
         }
 
         /// <summary>

@@ -227,7 +227,7 @@ public class ConfigurationWrapper
         if (PhoenixBugMap.SupportsMinuteResolutionTimestamp(revision))
         {
             var enabled = await printer.GetMinuteResolutionTimestampEnabledAsync();
-            config.MinuteResolutionTimestampEnabled = enabled == ZenvoVo.Core.ReturnCode.Success ? "Enabled" : "Disabled";
+            config.MinuteResolutionTimestampEnabled = enabled == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
         }
         else
         {

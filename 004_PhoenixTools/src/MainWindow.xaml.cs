@@ -438,6 +438,15 @@ namespace PhoenixTools
                 return;
             }
 
+            // PHG.Load reads only .phg files; legacy layouts go to the loader that reads them.
+            if (!Path.GetExtension(dlg.FileName).Equals(".phg", StringComparison.OrdinalIgnoreCase))
+            {
+                var loaded = ControlScreens.OfType<LayoutEditorScreen>().First().LoadConfigFromFile(dlg.FileName);
+                await this.ShowMessageAsync(Properties.Resources.CONFIG_LOAD_TITLE, loaded == ReturnCode.OK ? Properties.Resources.CONFIG_MSG_LOAD_OKAY : Properties.Resources.CONFIG_MSG_LOAD_FMT_ERR,
+                    MessageDialogStyle.Affirmative, this._mDlgHelper.Settings);
+                return;
+            }
+
             var config = PHG.Load(dlg.FileName);
 
             var configurationLoaderModel = new ConfigurationLoaderModal(printer, config);
@@ -698,8 +707,8 @@ namespace PhoenixTools
             // wins. With no match, FirstOrDefault gives default(Specials).
             var special = specials
                 .FirstOrDefault(t => lowercaseRevlevString.Contains(t.GetEnumName().ToLower()));
-            // A result of Message is mapped to the last declared Specials value.
-            special = special == Specials.SEN2 ? specials.Last() : special;
+            // A result of SEN2 gives way to a later match (U33, U34), as PhoenixBugMap decides.
+            special = special == Specials.SEN2 ? PhoenixBugMap.GetSpecial(revlev) : special;
 
             foreach (var screen in this.ControlScreens)
             {

@@ -79,7 +79,8 @@ namespace PhoenixTools.Controls
                 };
                 
                 
-                await ChildWindowManager.ShowChildWindowAsync(
+                // Not awaited: the dialog stays open while the bootloader is flashed.
+                _ = ChildWindowManager.ShowChildWindowAsync(
                     Window.GetWindow(this),
                     progress,
                     ChildWindowManager.OverlayFillBehavior.FullWindow);

@@ -170,14 +170,14 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
         EscPosWrites.Add(new ConfigurationTasksRow
         {
             SettingName        = "Line Feed Honored Tickets",
-            ConfigurationValue = LoadedConfiguration.EscapePosConfiguration.IgnoreLineFeeds ? "Enabled" : "Disabled",
+            ConfigurationValue = !LoadedConfiguration.EscapePosConfiguration.IgnoreLineFeeds ? "Enabled" : "Disabled",
             HasBeenSaved       = saved
         });
 
         EscPosWrites.Add(new ConfigurationTasksRow
         {
             SettingName        = "Carriage Return Honored",
-            ConfigurationValue = LoadedConfiguration.EscapePosConfiguration.IgnoreCarriageReturn ? "Enabled" : "Disabled",
+            ConfigurationValue = !LoadedConfiguration.EscapePosConfiguration.IgnoreCarriageReturn ? "Enabled" : "Disabled",
             HasBeenSaved       = saved
         });
     }
@@ -282,9 +282,9 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
         LogosSaved = logosSaved;
 
         var escPosOptions = LoadedConfiguration.EscapePosConfiguration;
-        // The file stores ignore flags, and their negations are what is passed for the line feed
-        // and carriage return positions.
-        var result = await _printer.SetFullEscPosOptionsAsync(new EscPosOptions(escPosOptions.IsAutocutEnabled, !escPosOptions.IgnoreLineFeeds, !escPosOptions.IgnoreCarriageReturn));
+        // The file stores ignore flags, which are what the line feed and carriage return
+        // positions take.
+        var result = await _printer.SetFullEscPosOptionsAsync(new EscPosOptions(escPosOptions.IsAutocutEnabled, escPosOptions.IgnoreLineFeeds, escPosOptions.IgnoreCarriageReturn));
         if (result == ReturnCode.OK)
         {
             // The rows are marked saved only when the ESC/POS write returns OK. Otherwise they

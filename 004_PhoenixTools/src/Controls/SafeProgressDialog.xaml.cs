@@ -54,7 +54,7 @@ namespace PhoenixTools.Controls
             {
                 _mTitle = value;
                 // Bindings only refresh for the exact property name raised here.
-                NotifyPropertyChanged( "Title" );
+                NotifyPropertyChanged( "WindowTitle" );
             }
         }
         public string Message

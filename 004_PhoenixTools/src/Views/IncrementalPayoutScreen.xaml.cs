@@ -21,7 +21,7 @@ namespace PhoenixTools.Views
             InitializeComponent();
             // This screen is limited to U31 printers, the only firmware that answers these payout
             // commands.
-            SupportedModels = new System.Collections.Generic.List<PhoenixModels>() { PhoenixModels.U31 };
+            SupportedSpecials = new System.Collections.Generic.List<(Specials, Revlev)>() { (Specials.U31, new Revlev(1, 0)) };
             ScreenTitle = "Payout";
             DataContext = _viewModel = new IncrementalPayoutViewModel();
             

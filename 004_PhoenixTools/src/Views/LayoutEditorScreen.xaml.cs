@@ -206,8 +206,11 @@ namespace PhoenixTools.Views
             try
             {
                 var unit = PHG.Load(path);
-                // Tickets and logos are appended in editor order, which is the order the loader
-                // uses to index logos.
+                // Tickets and logos replace those of an existing file, in editor order, which is
+                // the order the loader uses to index logos.
+                unit.Tickets.Clear();
+                unit.SourceLogos.Clear();
+                unit.Logos.Clear();
                 foreach (var editor in TicketEditors)
                 {
                     unit.Tickets.Add(editor.GenerateTicketModel());

@@ -71,7 +71,8 @@ namespace PhoenixTools.Views
             }
             var progress = new SafeProgressDialog {ExitButtonMessage = "Okay", IsIndeterminate = true, Title = "Erasing", Message = "Please wait..."};
             progress.IsIndeterminate = true;
-            await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress, ChildWindowManager.OverlayFillBehavior.FullWindow);
+            // Not awaited: the dialog stays open while the books are erased.
+            _ = ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress, ChildWindowManager.OverlayFillBehavior.FullWindow);
             var code = await MPrinter.ClearBooksDataAsync();
             // Both outcomes stop the indeterminate spinner and show the exit button, so the
             // overlay can always be dismissed.

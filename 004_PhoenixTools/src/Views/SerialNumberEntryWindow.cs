@@ -43,7 +43,7 @@ namespace PhoenixTools.Views
                     {
                         // onComplete runs only when the device reports SUCCESS; the attempt and
                         // its result are logged either way.
-                        var result = printer.SetSerialNumber(s);
+                        var result = printer.SetSerialNumber(HexEncoderHelper.AsciiDigitHelper(s));
                         if (result == ReturnCode.SUCCESS)
                             onComplete();
                         Logger.Info("Program SN: {0} --> Result: {1}", s, result.GetEnumName());
