@@ -21,9 +21,6 @@ namespace ZenvoVo.Phoenix
         /// <summary>Sentry unit.</summary>
         Sentry = 4,
 
-        /// <summary>U31 (incremental payout) printer.</summary>
-        U31 = 5,
-
         /// <summary>Universal printer (bootloader based).</summary>
         Universal = 6,
 

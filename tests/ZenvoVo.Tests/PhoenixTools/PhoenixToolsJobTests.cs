@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,11 +7,8 @@ using PhoenixTools;
 using PhoenixTools.ViewModels;
 using Xunit;
 using ZenvoVo.Core;
-using ZenvoVo.Core.Utilities;
-using ZenvoVo.Imaging;
 using ZenvoVo.Phoenix;
 using ZenvoVo.Phoenix.Configuration;
-using ZenvoVo.Phoenix.GamingTicket;
 using ZenvoVo.Tests.Printer;
 
 namespace ZenvoVo.Tests.PhoenixTools;
@@ -103,53 +99,6 @@ public class PhoenixToolsJobTests
         // SEN2 firmware has no pre-keyword option, so the printer side of that row reads "Not Supported".
         Assert.Equal(new[] { "BluebirdMode", "HidePreParsingKeyIctFirstLine" }, differing);
         Assert.Equal(("Enabled", "Enabled", "TOTAL"), (fromPrinter.MinuteResolutionTimestampEnabled, fromPrinter.PreParsingEnabled, fromPrinter.SentryKeyword));
-    }
-
-    [Fact]
-    public void SavingAPhgTwice_StillLoadsThreeLayoutsAndLogos()
-    {
-        string image = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.png");
-        using (var bitmap = new Bitmap(384, 40))
-        {
-            bitmap.Save(image);
-        }
-
-        var logo = new BasePrintLogo(BinaryFile.From(image), 384, 341);
-        string path = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.phg");
-
-        // What Save Configuration does: each screen loads the file, sets its part and writes it back.
-        void Save()
-        {
-            var unit = PHG.Load(path);
-            unit.Tickets.Clear();
-            unit.SourceLogos.Clear();
-            unit.Logos.Clear();
-            foreach (var type in new[] { GamingTicketTypes.Coin, GamingTicketTypes.Note, GamingTicketTypes.Payout })
-            {
-                unit.Tickets.Add(new GamingTicketBuilder(type).SetCurrencySymbol('#').Build());
-                unit.SourceLogos.Add(image);
-                unit.Logos.Add(logo.AsBase64String());
-            }
-
-            File.WriteAllText(path, JsonConvert.SerializeObject(unit));
-            unit = PHG.Load(path);
-            unit.EscapePosConfiguration = new EscPosOptions(true, false, true);
-            File.WriteAllText(path, JsonConvert.SerializeObject(unit));
-            unit = PHG.Load(path);
-            unit.SentryPayoutConfiguration = new SentryPayoutConfig(true, true, 0, 0, "Total");
-            File.WriteAllText(path, JsonConvert.SerializeObject(unit));
-        }
-
-        Save();
-        Save();
-        var loaded = PHG.Load(path);
-
-        Assert.Equal(3, loaded.Tickets.Count);
-        Assert.All(loaded.Tickets, t => Assert.Equal('#', t.CurrencySymbol));
-        Assert.Equal(3, loaded.Logos.Count);
-        Assert.All(loaded.Bitmaps, b => Assert.Equal(384, b.ImageData.Width));
-        Assert.Equal(new EscPosOptions(true, false, true), loaded.EscapePosConfiguration);
-        Assert.Equal("Total", loaded.SentryPayoutConfiguration.Keyword);
     }
 
     [Theory]

@@ -48,7 +48,7 @@ public sealed class PrinterFixture : IDisposable
     public string Port { get; }
 
     /// <summary>Replaces the running stand-in with a fresh one.</summary>
-    public StandInPrinter Device(string revision = Sen2, byte model = (byte)PhoenixModels.U31, bool bootloader = false)
+    public StandInPrinter Device(string revision = Sen2, byte model = (byte)PhoenixModels.TI_1246_OEM, bool bootloader = false)
     {
         _device?.Stop();
         _device = new StandInPrinter(_far, revision, model) { InBootloader = bootloader };

@@ -116,7 +116,7 @@ public class PrinterTransferTests
     [Fact]
     public async Task FlashUpdate_LegacyFirmware_StandInHoldsTheImage_WithProgressAndAHistoryRow()
     {
-        const byte model = (byte)PhoenixModels.U31;
+        const byte model = (byte)PhoenixModels.TI_1246_OEM;
         var device = _fx.Device(model: model);
         byte[] image = Enumerable.Range(0, 1000).Select(i => (byte)(i * 31)).Concat(new byte[] { 0x20 | model, 0x20 | model }).ToArray();
         string path = TempFile("legacy.firmware", image);
@@ -142,7 +142,7 @@ public class PrinterTransferTests
     [Fact]
     public async Task FlashUpdate_FirmwareForAnotherModel_IsRefusedByThePrinter()
     {
-        var device = _fx.Device(model: (byte)PhoenixModels.U31);
+        var device = _fx.Device(model: (byte)PhoenixModels.TI_1246_OEM);
         string path = TempFile("other.firmware", new byte[] { 1, 2, 3, 4, 0x21, 0x21 }); // TI 1246 OEM
         using var printer = new PhoenixPrinter(_fx.Port, 19200);
 
