@@ -143,7 +143,7 @@ public class PrinterTransferTests
     public async Task FlashUpdate_FirmwareForAnotherModel_IsRefusedByThePrinter()
     {
         var device = _fx.Device(model: (byte)PhoenixModels.TI_1246_OEM);
-        string path = TempFile("other.firmware", new byte[] { 1, 2, 3, 4, 0x21, 0x21 }); // TI 1246 OEM
+        string path = TempFile("other.firmware", new byte[] { 1, 2, 3, 4, 0x24, 0x24 }); // Sentry
         using var printer = new PhoenixPrinter(_fx.Port, 19200);
 
         Assert.Equal(ReturnCode.Incompatible, await printer.FlashUpdateAsync(path, new ProgressMonitor()));
