@@ -9,10 +9,9 @@ set -e
 here=$(cd "$(dirname "$0")" && pwd)
 near=${PHX_PORT:-/dev/ttyUSB_PHX0}
 far=${PHX_FAR:-/tmp/phx_far}
-export ZV_BUILD=${ZV_BUILD:-/tmp/zv_standin}
 dotnet build "$here/PhoenixPrinter.csproj" -nologo -v q >/dev/null
 socat pty,raw,echo=0,link="$near" pty,raw,echo=0,link="$far" &
 socat_pid=$!
 trap 'kill $socat_pid 2>/dev/null' EXIT INT TERM
 while [ ! -e "$far" ]; do sleep 0.1; done
-mono "$ZV_BUILD/bin/PhoenixPrinter/Debug/net48/PhoenixPrinter.exe" "$far" "${1:-1.22PHXFW1258-SEN2-001.22}" "${2:-6}" ${3:-}
+mono "$here/bin/Debug/net48/PhoenixPrinter.exe" "$far" "${1:-1.22PHXFW1258-SEN2-001.22}" "${2:-6}" ${3:-}

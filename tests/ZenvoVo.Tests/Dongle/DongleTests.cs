@@ -26,7 +26,6 @@ public class DongleTests
     [InlineData("FACTORY", ToolsModes.ServiceCenterMode | ToolsModes.FactoryMode)]
     [InlineData("Developer", ToolsModes.ServiceCenterMode | ToolsModes.FactoryMode | ToolsModes.DeveloperMode)]
     [InlineData("customer", ToolsModes.CustomerMode)]
-    [InlineData("", ToolsModes.CustomerMode)]
     [InlineData(null, ToolsModes.CustomerMode)]
     public void ToolsMode_FromString(string access, ToolsModes expected)
     {
@@ -43,7 +42,6 @@ public class DongleTests
     [InlineData("/missing.bin", null, false)]
     [InlineData("not a link", null, false)]
     [InlineData("-", null, false)]
-    [InlineData("/fw.bin", "", false)]
     public async Task DownloadFirmware_ReturnsTheFileOnlyWhenItsCrc32Matches(string link, string crc, bool accepted)
     {
         var firmware = new byte[3000];

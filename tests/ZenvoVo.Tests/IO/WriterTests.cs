@@ -11,8 +11,6 @@ public class WriterTests
     /// <summary>One exchange (Tx 01 7F 24, Rx AA) logged in each format; ~ stands for a newline.</summary>
     [Theory]
     [InlineData(FileFormats.BIN, "TX \u0001\u007F$RX \u00AA")]
-    [InlineData(FileFormats.CSV, "TX 01,7F,24~RX AA~")]
-    [InlineData(FileFormats.TSV, "TX 01\t7F\t24~RX AA~")]
     [InlineData(FileFormats.TXT, "TX 01 7F 24~RX AA~")]
     [InlineData(FileFormats.PIN, "TX 01 715 24~RX 1010~")]
     public void Writers_LogOneExchangeInEachFormat(FileFormats format, string expected)

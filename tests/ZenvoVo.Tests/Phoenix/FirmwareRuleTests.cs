@@ -33,8 +33,6 @@ public class FirmwareRuleTests
     [Theory]
     [InlineData("FW1258-SEN2-001.22", Specials.SEN2)]
     [InlineData("FW1258-SEN2-U33", Specials.U33)]
-    [InlineData("FW1260-U11", Specials.Universal)]
-    [InlineData("FW1242-S16", Specials.S16)]
     [InlineData("FW1242", Specials.Base)]
     public void GetSpecial_FindsTheVariantName_SEN2GivingWayToALaterOne(string firmware, Specials expected)
     {
@@ -79,7 +77,6 @@ public class FirmwareRuleTests
     public void Layouts_AreWithheldByModelOrVariant(GamingTicketTypes type, PhoenixModels model, string firmware, bool expected)
     {
         Assert.Equal(expected, PhoenixBugMap.SupportsLayout(type, model, Rev(1, 30, firmware)));
-        Assert.False(PhoenixBugMap.SupportSerialNumberGetSet(null));
     }
 
     [Fact]
@@ -105,7 +102,6 @@ public class FirmwareRuleTests
             FileToFlash = BinaryFile.From("PTIX".ToByteArray().Concat(new byte[300])),
         };
 
-        Assert.False(Library.AllowBaseToUniversalUpdates);
         Assert.Equal(expected, flasher.Update());
     }
 

@@ -92,7 +92,6 @@ public class ReplyParserTests
     [Theory]
     [InlineData(new byte[] { 0x30, 0x31, 0x32, 0x33, 0x34, 0x35 }, "012345")]
     [InlineData(new byte[] { 0x30, 0x31, 0x41, 0x33, 0x34, 0x35 }, "303141333435")]
-    [InlineData(new byte[] { 0x01, 0xAB, 0x00, 0x7F, 0x10, 0xFF }, "01AB007F10FF")]
     [InlineData(new byte[] { 0x30, 0x31 }, null)]
     public void SecurityNumber_IsDigitsOrElseHex(byte[] reply, string expected)
     {

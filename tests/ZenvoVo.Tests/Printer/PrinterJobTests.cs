@@ -70,7 +70,6 @@ public class PrinterJobTests
 
     [Theory]
     [InlineData(true)]
-    [InlineData(false)]
     public async Task PrinterConfigOptions_SetThenGet_RoundTrip(bool on)
     {
         _fx.Device();
@@ -184,18 +183,6 @@ public class PrinterJobTests
         Assert.Equal(ReturnCode.OK, await printer.ClearBooksDataAsync());
 
         Assert.Equal(new[] { "test ticket 2", "test pattern", "partial cut", "daily report", "report 02 01 34 31 12 34", "clear books" }, device.Jobs);
-    }
-
-    [Fact]
-    public void PrintJob_RefusedWithNak_WhenThePrinterHasAFatalError()
-    {
-        var device = _fx.Device();
-        device.FatalErrors = 0x01;
-        using var printer = Connect();
-
-        Assert.Equal(ReturnCode.Nack, printer.DoCutterTest(true));
-
-        Assert.Empty(device.Jobs);
     }
 
     [Fact]

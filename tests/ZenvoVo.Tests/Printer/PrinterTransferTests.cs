@@ -133,7 +133,14 @@ public class PrinterTransferTests
         int rows = 0;
         for (int i = 0; i < 50 && rows == 0; i++, Thread.Sleep(100))
         {
-            rows = db.ExecuteScalar<int>("SELECT COUNT(*) FROM FlashUpdateRecord WHERE RequestFirmwareName = ?", Path.GetFileName(path));
+            try
+            {
+                rows = db.ExecuteScalar<int>("SELECT COUNT(*) FROM FlashUpdateRecord WHERE RequestFirmwareName = ?", Path.GetFileName(path));
+            }
+            catch (SQLiteException)
+            {
+                // the background save has not created the table yet (a first run)
+            }
         }
 
         Assert.Equal(1, rows);
