@@ -12,11 +12,6 @@ namespace ZenvoVo.Phoenix
     /// </summary>
     public class MultilineParsingConfig : IParseable
     {
-        /// <summary>
-        /// Json.NET uses this constructor, so only the first duplicate key is read from JSON, under
-        /// the name "DuplicateKey".
-        /// </summary>
-        [JsonConstructor]
         public MultilineParsingConfig(bool preParsingEnabled = false, string preParsingKey = null, string duplicateKey1 = null)
         {
             PreParsingEnabled = preParsingEnabled;
@@ -28,6 +23,11 @@ namespace ZenvoVo.Phoenix
             Validate();
         }
 
+        /// <summary>
+        /// Json.NET uses this constructor, so all four duplicate keys are read from JSON, the first
+        /// under the name "DuplicateKey".
+        /// </summary>
+        [JsonConstructor]
         public MultilineParsingConfig(bool preParsingEnabled = false, string preParsingKey = null, string duplicateKey1 = null, string duplicateKey2 = null, string duplicateKey3 = null, string duplicateKey4 = null)
         {
             PreParsingEnabled = preParsingEnabled;

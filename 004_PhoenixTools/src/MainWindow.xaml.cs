@@ -76,7 +76,7 @@ namespace PhoenixTools
         private void SetVersion(ToolsModes mode)
         {
             string title = base.Title;
-            // The flags are checked by priority: EnableInstaller, then DealerTools, then Basic.
+            // The flags are checked by priority: FactoryMode, then ServiceCenterMode, then CustomerMode.
             // Only one mode name is appended to the versioned title.
             if (mode.HasFlag(ToolsModes.FactoryMode))
             {
@@ -207,9 +207,9 @@ namespace PhoenixTools
             {
                 return "";
             }
-            // An Opto clock value is shifted by 12 hours before display. For example, 03:15 read
-            // from the printer becomes 15:15, shown as "03:15 PM".
-            if (format == RTCFormat.PM)
+            // A PM clock value below 12 is shifted by 12 hours before display. For example, 03:15
+            // read from the printer becomes 15:15, shown as "03:15 PM"; 12:30 stays 12:30 PM.
+            if (format == RTCFormat.PM && time.Hour < 12)
             {
                 time = time.AddHours(12);
             }
@@ -318,7 +318,7 @@ namespace PhoenixTools
                         this.SerialNumber = "Not Supported";
                     }
                     // The calibration number is read only when the access level includes
-                    // DealerTools. Otherwise CalibrationNumber is left unchanged.
+                    // ServiceCenterMode. Otherwise CalibrationNumber is left unchanged.
                     var tools = await Authorizer.GetAccessLevel(false);
                     if (tools.HasFlag(ToolsModes.ServiceCenterMode))
                     {

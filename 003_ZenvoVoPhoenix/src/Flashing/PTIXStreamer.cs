@@ -47,6 +47,8 @@ namespace ZenvoVo.Phoenix.Flashing
                     }
                 }
 
+                // Cleared first, so the port closes after the last command, as in LegacyStreamer.
+                device.DoNotClosePort = false;
                 device.SendCommand(BootApplication);
             }
             finally

@@ -324,7 +324,7 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
 
         if (PhoenixBugMap.SupportstSentryPayoutConfigParsing(revision))
         {
-            // Unlike its neighbours, this call and the SetSentryConfig2 call are not awaited.
+            // Unlike its neighbours, this call and the SetSentryConfig2 calls are not awaited.
             _printer.SetSentryPayoutConfig(LoadedConfiguration.SentryPayoutConfiguration);
         }
 
@@ -336,6 +336,10 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
         if (PhoenixBugMap.SupportsSentryConfig2(revision))
         {
             _printer.SetSentryConfig2(LoadedConfiguration.MultilineParsingConfig);
+            if (PhoenixBugMap.SupportsSentryDupesConfig2(revision))
+            {
+                _printer.SetSentryConfig2Dupes(LoadedConfiguration.MultilineParsingConfig);
+            }
         }
 
         if (PhoenixBugMap.SupportsBanillaPreSentryKeyword(revision))

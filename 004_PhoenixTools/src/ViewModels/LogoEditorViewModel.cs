@@ -197,18 +197,16 @@ namespace PhoenixTools.ViewModels
         /// <param name="path">The location of the image to load.</param>
         public void LoadImage(string path)
         {          
-            // SourceLogoPath must be set first because UpdateLogoByTag reads it. With LogoPath
-            // equal to path, the Commit inside UpdateLogoByTag writes the converted logo back to
-            // path, replacing that file.
+            // SourceLogoPath must be set first because UpdateLogoByTag reads it. The loaded copy
+            // stays the source; the Commit inside UpdateLogoByTag writes the converted logo to the
+            // per-index path chosen below.
             SourceLogoPath = path;
-            LogoPath = path;
-            UpdateLogoByTag(false);
             // Cleared so that only the per-index setting chosen below becomes the save target. An
             // unknown index leaves LogoPath empty.
             LogoPath = string.Empty;
 
             // Only indexes 1 to 3 have a stored last-logo path. Any other index logs an error and
-            // skips the second save.
+            // loads nothing.
             switch (Index)
             {
                 case 1:
@@ -225,12 +223,7 @@ namespace PhoenixTools.ViewModels
                     return;
             }
 
-            if (File.Exists(LogoPath))
-            {
-                File.Delete(LogoPath);
-            }
-
-            Logo.Save(LogoPath);
+            UpdateLogoByTag(false);
         }
 
         /// <summary>

@@ -75,11 +75,10 @@ namespace PhoenixTools.ViewModels
                 config = new MultilineParsingConfig(false, null, null);
             }
 
-            // This is set before PreParsingKeyword is loaded, so its setter checks the previous
-            // keyword and may start a fetch of its own. That fetch can finish later and overwrite
-            // the keyword loaded below.
-            IsPreParsingEnabled = config.PreParsingEnabled;
+            // The keyword is loaded before the flag, so the flag's setter sees it and starts no
+            // suggestion fetch that could overwrite it later.
             PreParsingKeyword = config.PreParsingKey;
+            IsPreParsingEnabled = config.PreParsingEnabled;
             DuplicateKeyword1 = config.DuplicateKey1;
             DuplicateKeyword2 = config.DuplicateKey2;
             DuplicateKeyword3 = config.DuplicateKey3;

@@ -78,7 +78,7 @@ namespace PhoenixTools.Views
             ErrorCodes.Clear();
             var model = await printer.ReadFirmwareInfoAsync();
             
-            // "Fully Operational" appears only when both fatal and non-fatal flags are NONE.
+            // "Fully Operational" appears only when both fatal and non-fatal flags are None.
             // Otherwise each ErrorList entry gets its own line.
             if (model.FatalErrors == FatalErrors.None && model.NonFatalErrors == NonFatalErrors.None) ErrorCodes.Add("Fully Operational");
             else
@@ -100,7 +100,7 @@ namespace PhoenixTools.Views
             }
 
             Dipswitches.Clear();
-            // Every member except All_OFF becomes a row. HasFlag reports On only when all of a
+            // Every member except None becomes a row. HasFlag reports On only when all of a
             // member's bits are set in the switch state.
             foreach (var @as in Enum.GetValues(typeof(DipSwitches)).Cast<DipSwitches>().ToList().Where(x => x != DipSwitches.None))
             {

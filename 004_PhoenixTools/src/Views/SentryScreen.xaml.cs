@@ -152,8 +152,8 @@ namespace PhoenixTools.Views
                         return ScreenActionResult.Failure;
                     }
 
-                    // The dupe-word settings are merged into the multi-line config, so the single
-                    // SetSentryConfig2 call below writes both.
+                    // The dupe-word settings are merged into the multi-line config, so the
+                    // SetSentryConfig2 and SetSentryConfig2Dupes calls below write both.
                     configMulti = dupesConfig;
                 }
 
@@ -212,6 +212,11 @@ namespace PhoenixTools.Views
                 phg.MultilineParsingConfig = _viewModel.IsSentryDupesConfig2Supported
                     ? _viewModel.GetDupeWordsConfig()
                     : _viewModel.GetMultilineConfiguration();
+            }
+
+            if (_viewModel.IsHidePreSentryKeySupported)
+            {
+                phg.HideBanillaPreSentryKeyword = _viewModel.HidePreSentryKey;
             }
 
             try

@@ -250,7 +250,7 @@ namespace PhoenixTools.Views
 
         /// <summary>
         /// The access level is read on each load. The serial number card is collapsed unless the
-        /// mode includes ServiceCenter.
+        /// mode includes ServiceCenterMode.
         /// </summary>
         private async void TestFunctionsScreen_OnLoaded(object sender, System.Windows.RoutedEventArgs e)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -7,6 +8,7 @@ using PhoenixTools;
 using PhoenixTools.ViewModels;
 using Xunit;
 using ZenvoVo.Core;
+using ZenvoVo.Imaging;
 using ZenvoVo.Phoenix;
 using ZenvoVo.Phoenix.Configuration;
 using ZenvoVo.Tests.Printer;
@@ -67,9 +69,10 @@ public class PhoenixToolsJobTests
         _fx.Device();
         using var printer = Connect();
         var payout = new SentryPayoutConfig(true, false, 2, 0, "TOTAL");
-        var multiline = new MultilineParsingConfig(true, "PAY", "COPY");
+        var multiline = new MultilineParsingConfig(true, "PAY", "COPY", "DUP2", "DUP3", "DUP4");
         Assert.Equal(ReturnCode.OK, printer.SetSentryPayoutConfig(payout));
         Assert.Equal(ReturnCode.OK, printer.SetSentryConfig2(multiline));
+        Assert.Equal(ReturnCode.OK, printer.SetSentryConfig2Dupes(multiline));
         Assert.Equal(ReturnCode.OK, await printer.SetMinuteResolutionTimestampEnabledAsync(true));
         Assert.Equal(ReturnCode.OK, await printer.SetGlobalDoubleHeightEnabledAsync(true));
         Assert.Equal(ReturnCode.OK, await printer.SetNumberOfSentryDigitsAsync(4));
@@ -98,7 +101,55 @@ public class PhoenixToolsJobTests
             && !(string.IsNullOrEmpty(Row(fromFile, r)) && string.IsNullOrEmpty(Row(fromPrinter, r))));
         // SEN2 firmware has no pre-keyword option, so the printer side of that row reads "Not Supported".
         Assert.Equal(new[] { "BluebirdMode", "HidePreParsingKeyIctFirstLine" }, differing);
-        Assert.Equal(("Enabled", "Enabled", "TOTAL"), (fromPrinter.MinuteResolutionTimestampEnabled, fromPrinter.PreParsingEnabled, fromPrinter.SentryKeyword));
+        Assert.Equal(("Enabled", "Enabled", "TOTAL", "DUP4"), (fromPrinter.MinuteResolutionTimestampEnabled, fromPrinter.PreParsingEnabled, fromPrinter.SentryKeyword, fromPrinter.DuplicateKeyword4));
+    }
+
+    [Fact]
+    public async Task SentryScreen_RefreshThenApply_WritesBackThePrintersPreParsingKeyword()
+    {
+        var device = _fx.Device();
+        using var printer = Connect();
+        Assert.Equal(ReturnCode.OK, printer.SetSentryConfig2(new MultilineParsingConfig(true, "PAY", "COPY")));
+        byte[] stored = device.Settings[0x7F00 | 0x26];
+        var viewModel = new SentryScreenViewModel();
+
+        await viewModel.UpdateMultilineConfiguration(printer.GetSentryConfig2());
+        await Task.Delay(500); // a keyword suggestion started by the load would end here: no network
+        device.Settings[0x7F00 | 0x26] = new byte[33];
+        Assert.Equal(ReturnCode.OK, printer.SetSentryConfig2(viewModel.GetMultilineConfiguration()));
+
+        Assert.Equal(stored, device.Settings[0x7F00 | 0x26]);
+    }
+
+    [Fact]
+    public void LogoEditor_LoadThenUpdateAtAnotherLevel_GivesAnotherLogo()
+    {
+        string source = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.png");
+        using (var gradient = new Bitmap(256, 8))
+        {
+            for (int x = 0; x < 256; x++)
+            {
+                for (int y = 0; y < 8; y++)
+                {
+                    gradient.SetPixel(x, y, Color.FromArgb(x, x, x));
+                }
+            }
+
+            gradient.Save(source);
+        }
+
+        byte[] loaded = File.ReadAllBytes(source);
+        global::PhoenixTools.Properties.Settings.Default.LAST_LOGO_1 = Path.ChangeExtension(source, ".bmp");
+        var viewModel = new LogoEditorViewModel { Index = 1 };
+
+        viewModel.LoadImage(source);
+        byte[] first = viewModel.Logo.ImageData.ToLogoBuffer();
+        viewModel.Level = 30;
+        viewModel.UpdateLogoByTag();
+
+        Assert.NotEqual(first, viewModel.Logo.ImageData.ToLogoBuffer());
+        Assert.Equal(loaded, File.ReadAllBytes(source));
+        Assert.True(File.Exists(viewModel.LogoPath));
     }
 
     [Theory]

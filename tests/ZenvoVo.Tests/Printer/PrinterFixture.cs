@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using PhoenixStandIn;
 using Xunit;
@@ -46,6 +49,19 @@ public sealed class PrinterFixture : IDisposable
 
     /// <summary>The port name the program opens.</summary>
     public string Port { get; }
+
+    /// <summary>How many file handles of this process are open on the port's pty.</summary>
+    public int OpenHandles() => Directory.GetFiles("/proc/self/fd").Count(fd => Target(fd) == Target(Port));
+
+    [DllImport("libc")]
+    private static extern int readlink(string path, byte[] buffer, int size);
+
+    private static string Target(string link)
+    {
+        var buffer = new byte[256];
+        int length = readlink(link, buffer, buffer.Length);
+        return length < 0 ? null : Encoding.ASCII.GetString(buffer, 0, length);
+    }
 
     /// <summary>Replaces the running stand-in with a fresh one.</summary>
     public StandInPrinter Device(string revision = Sen2, byte model = (byte)PhoenixModels.TI_1246_OEM, bool bootloader = false)

@@ -174,5 +174,11 @@ public class PrinterTransferTests
 
         Assert.Equal(image, device.Firmware.Data);
         Assert.False(device.InBootloader);
+        if (!fromBootloader)
+        {
+            // the Firmware tab reconnects after the update: the bootloader must not hold the port
+            Assert.Equal(ReturnCode.OK, await printer.RecoverConnectionAsync());
+            Assert.Equal(0, _fx.OpenHandles());
+        }
     }
 }
