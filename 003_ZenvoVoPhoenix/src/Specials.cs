@@ -11,44 +11,70 @@ namespace ZenvoVo.Phoenix
     /// </summary>
     public enum Specials
     {
-        /// <summary>Standard firmware.</summary>
+        /// <summary>
+        /// Standard firmware.
+        /// </summary>
         Base = 0,
 
-        /// <summary>Universal firmware (U11).</summary>
+        /// <summary>
+        /// Universal firmware (U11).
+        /// </summary>
         [EnumMember(Value = "U11")]
         Universal,
 
-        /// <summary>S08 firmware.</summary>
+        /// <summary>
+        /// S08 firmware.
+        /// </summary>
         S08,
 
-        /// <summary>S11 firmware.</summary>
+        /// <summary>
+        /// S11 firmware.
+        /// </summary>
         S11,
 
-        /// <summary>S16 firmware.</summary>
+        /// <summary>
+        /// S16 firmware.
+        /// </summary>
         S16,
 
-        /// <summary>S23 firmware.</summary>
+        /// <summary>
+        /// S23 firmware.
+        /// </summary>
         S23,
 
-        /// <summary>S25 firmware.</summary>
+        /// <summary>
+        /// S25 firmware.
+        /// </summary>
         S25,
 
-        /// <summary>U23 firmware.</summary>
+        /// <summary>
+        /// U23 firmware.
+        /// </summary>
         U23,
 
-        /// <summary>U31 firmware (incremental payout).</summary>
+        /// <summary>
+        /// U31 firmware (incremental payout).
+        /// </summary>
         U31,
 
-        /// <summary>PIN printer firmware.</summary>
+        /// <summary>
+        /// PIN printer firmware.
+        /// </summary>
         PIN,
 
-        /// <summary>Sentry 2 firmware.</summary>
+        /// <summary>
+        /// Sentry 2 firmware.
+        /// </summary>
         SEN2,
 
-        /// <summary>Sentry 3 firmware.</summary>
+        /// <summary>
+        /// Sentry 3 firmware.
+        /// </summary>
         U33,
 
-        /// <summary>Sentry 4 firmware.</summary>
+        /// <summary>
+        /// Sentry 4 firmware.
+        /// </summary>
         U34
     }
 }

@@ -9,49 +9,77 @@ namespace PhoenixTools.Controls;
 /// </summary>
 public partial class MenuBarControl : UserControl
 {
-    /// <summary>Builds the menu.</summary>
+    /// <summary>
+    /// Builds the menu.
+    /// </summary>
     public MenuBarControl()
     {
         InitializeComponent();
     }
 
-    /// <summary>Raised by File > Exit.</summary>
+    /// <summary>
+    /// Raised by File > Exit.
+    /// </summary>
     public event EventHandler OnExit_Clicked;
 
-    /// <summary>Raised by Printer > Reconnect.</summary>
+    /// <summary>
+    /// Raised by Printer > Reconnect.
+    /// </summary>
     public event EventHandler OnReconnect_Click;
 
-    /// <summary>Raised by File > Settings.</summary>
+    /// <summary>
+    /// Raised by File > Settings.
+    /// </summary>
     public event EventHandler OnSettings_Clicked;
 
-    /// <summary>Raised by Help > Release Notes.</summary>
+    /// <summary>
+    /// Raised by Help > Release Notes.
+    /// </summary>
     public event EventHandler OnReleaseNotes_Clicked;
 
-    /// <summary>Raised by Help > User Manual.</summary>
+    /// <summary>
+    /// Raised by Help > User Manual.
+    /// </summary>
     public event EventHandler OnHelp_Clicked;
 
-    /// <summary>Raised by Help > Check for Updates.</summary>
+    /// <summary>
+    /// Raised by Help > Check for Updates.
+    /// </summary>
     public event EventHandler OnCheckForUpdates_Clicked;
 
-    /// <summary>Raised by Help > About.</summary>
+    /// <summary>
+    /// Raised by Help > About.
+    /// </summary>
     public event EventHandler OnAbout_Clicked;
 
-    /// <summary>Raised by Help > Licenses.</summary>
+    /// <summary>
+    /// Raised by Help > Licenses.
+    /// </summary>
     public event EventHandler OnLicenses_Clicked;
 
-    /// <summary>Raised by File > Show Logs.</summary>
+    /// <summary>
+    /// Raised by File > Show Logs.
+    /// </summary>
     public event EventHandler OnShowLogs_Clicked;
 
-    /// <summary>Raised by File > Save Configuration.</summary>
+    /// <summary>
+    /// Raised by File > Save Configuration.
+    /// </summary>
     public event EventHandler OnSaveConfig_Clicked;
 
-    /// <summary>Raised by File > Load Configuration.</summary>
+    /// <summary>
+    /// Raised by File > Load Configuration.
+    /// </summary>
     public event EventHandler OnLoadConfig_Clicked;
 
-    /// <summary>Raised by Printer > Driver Check.</summary>
+    /// <summary>
+    /// Raised by Printer > Driver Check.
+    /// </summary>
     public event EventHandler OnDriverCheck_Clicked;
 
-    /// <summary>Raised by Printer > Ghost Mode with whether ghost mode is now on.</summary>
+    /// <summary>
+    /// Raised by Printer > Ghost Mode with whether ghost mode is now on.
+    /// </summary>
     public event EventHandler<bool> OnGhostMode_Clicked;
 
     private void Exit_Click(object sender, RoutedEventArgs e) => OnExit_Clicked?.Invoke(this, EventArgs.Empty);

@@ -218,7 +218,7 @@ namespace PhoenixTools.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to User Manual.
+        ///   Looks up a localized string similar to https://vendor.example/pdf/PhoenixToolsManual.pdf.
         /// </summary>
         public static string HELP_MANUAL {
             get {
@@ -282,7 +282,15 @@ namespace PhoenixTools.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {Licenses} .
+        ///   Looks up a localized string similar to MahApps.Metro - MIT License
+        ///MahApps.Metro.SimpleChildWindow - MIT License
+        ///AutoUpdater.NET - MIT License
+        ///Newtonsoft.Json - MIT License
+        ///NLog - BSD 3-Clause License
+        ///sqlite-net-pcl - MIT License
+        ///SQLitePCLRaw - Apache License 2.0
+        ///SQLite (SourceGear.sqlite3) - Public Domain
+        ///System.Resources.Extensions - MIT License.
         /// </summary>
         public static string LICENSES {
             get {
@@ -469,7 +477,7 @@ namespace PhoenixTools.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {Licenses} .
+        ///   Looks up a localized string similar to Licenses.
         /// </summary>
         public static string STR_LICENSES {
             get {

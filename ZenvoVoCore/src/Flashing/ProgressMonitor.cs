@@ -21,16 +21,16 @@ public class ProgressMonitor : IProgressMonitor
         OnFlashProgressUpdated?.Invoke(this, new FlashProgressEventArgs(progress));
 
     /// <inheritdoc/>
-    public void ReportMessage(string format, params object[] args) => Report(false, format, args);
+    public void ReportMessage(string format, params object[] args) => Report(format, args);
 
     /// <inheritdoc/>
-    public void ReportFailure(string format, params object[] args) => Report(true, format, args);
+    public void ReportFailure(string format, params object[] args) => Report(format, args);
 
-    private void Report(bool isFailure, string format, object[] args)
+    private void Report(string format, object[] args)
     {
         string message = args == null || args.Length == 0 ? format : string.Format(format, args);
         Log.Info(message);
-        OnFlashMessage?.Invoke(this, new FlashMessageEventArgs(message, isFailure));
+        OnFlashMessage?.Invoke(this, new FlashMessageEventArgs(message));
     }
 }
 
@@ -55,15 +55,11 @@ public class FlashProgressEventArgs : EventArgs
 public class FlashMessageEventArgs : EventArgs
 {
     /// <summary>Creates the arguments.</summary>
-    public FlashMessageEventArgs(string message, bool isFailure)
+    public FlashMessageEventArgs(string message)
     {
         Message = message;
-        IsFailure = isFailure;
     }
 
     /// <summary>Gets the message text.</summary>
     public string Message { get; }
-
-    /// <summary>Gets whether the message reports a failure.</summary>
-    public bool IsFailure { get; }
 }

@@ -21,8 +21,9 @@ public static class ChildWindowManager
     }
 
     /// <summary>
-    /// Shows <paramref name="dialog"/> over <paramref name="window"/> without blocking the caller;
-    /// while it is open (and modal) the owner takes no input. The task completes when it closes.
+    /// Shows <paramref name="dialog"/> over <paramref name="window"/> (over its owner when it is a
+    /// child window's host) without blocking the caller; while it is open (and modal) the owner
+    /// takes no input. The task completes when it closes.
     /// </summary>
     public static Task ShowChildWindowAsync(this Window window, ChildWindow dialog,
         OverlayFillBehavior overlayFillBehavior = OverlayFillBehavior.WindowContent)
@@ -74,6 +75,7 @@ public static class ChildWindowManager
         };
         host.Closed += (_, _) =>
         {
+            DialogHost.ChildHosts.Remove(host);
             dialog.Host = null;
             dialog.IsOpen = false;
             panel.Children.Clear();
@@ -81,6 +83,7 @@ public static class ChildWindowManager
 
         dialog.Host = host;
         dialog.IsOpen = true;
+        DialogHost.ChildHosts.Add(host);
         return DialogHost.ShowAsync(window, host, dialog.IsModal);
     }
 }

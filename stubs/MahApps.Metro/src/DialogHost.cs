@@ -15,9 +15,19 @@ internal static class DialogHost
 {
     private static readonly Dictionary<Window, int> ModalCount = new();
 
+    /// <summary>The windows that show a child window (SimpleChildWindow's ChildWindowManager).</summary>
+    internal static readonly HashSet<Window> ChildHosts = new();
+
     /// <summary>Shows <paramref name="dialog"/> over <paramref name="owner"/> (which may be null).</summary>
     internal static Task ShowAsync(Window owner, Window dialog, bool modal)
     {
+        // In the package a child window is an overlay inside its owner, so what is shown over one
+        // goes over that owner and stays when the child window closes.
+        while (owner != null && ChildHosts.Contains(owner))
+        {
+            owner = owner.Owner;
+        }
+
         var closed = new TaskCompletionSource<bool>();
         dialog.ShowInTaskbar = false;
         dialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;

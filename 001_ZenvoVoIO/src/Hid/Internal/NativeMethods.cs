@@ -14,7 +14,9 @@ internal class NativeMethods : INativeMethods
     private const string Lib = "hidapi";
     private const int MaxStringLength = 256;
 
-    /// <summary>wchar_t is two bytes on Windows and four elsewhere.</summary>
+    /// <summary>
+    /// wchar_t is two bytes on Windows and four elsewhere.
+    /// </summary>
     private static readonly int WcharSize = Environment.OSVersion.Platform == PlatformID.Win32NT ? 2 : 4;
 
     [StructLayout(LayoutKind.Sequential)]
@@ -104,7 +106,9 @@ internal class NativeMethods : INativeMethods
 
     public string GetSerialNumber(HidDevice device) => GetString(device, hid_get_serial_number_string);
 
-    /// <summary>Calls a hidapi string getter; null when it fails.</summary>
+    /// <summary>
+    /// Calls a hidapi string getter; null when it fails.
+    /// </summary>
     private static string GetString(HidDevice device, Func<IntPtr, byte[], nuint, int> getter)
     {
         var buffer = new byte[MaxStringLength * WcharSize];
@@ -115,7 +119,9 @@ internal class NativeMethods : INativeMethods
         return DecodeWide(buffer, buffer.Length);
     }
 
-    /// <summary>Reads a zero-terminated wchar_t string; null for a null pointer.</summary>
+    /// <summary>
+    /// Reads a zero-terminated wchar_t string; null for a null pointer.
+    /// </summary>
     private static string ReadWideString(IntPtr p)
     {
         if (p == IntPtr.Zero)
@@ -132,7 +138,9 @@ internal class NativeMethods : INativeMethods
         return DecodeWide(bytes, length);
     }
 
-    /// <summary>Decodes wchar_t text up to the first zero character.</summary>
+    /// <summary>
+    /// Decodes wchar_t text up to the first zero character.
+    /// </summary>
     private static string DecodeWide(byte[] bytes, int length)
     {
         var text = (WcharSize == 2 ? Encoding.Unicode : Encoding.UTF32).GetString(bytes, 0, length);
