@@ -114,7 +114,7 @@ public class PhoenixToolsJobTests
         var viewModel = new SentryScreenViewModel();
 
         await viewModel.UpdateMultilineConfiguration(printer.GetSentryConfig2());
-        await Task.Delay(500); // a keyword suggestion started by the load would end here: no network
+        await Task.Delay(500); // a keyword suggestion started by the load has failed by now (no network)
         device.Settings[0x7F00 | 0x26] = new byte[33];
         Assert.Equal(ReturnCode.OK, printer.SetSentryConfig2(viewModel.GetMultilineConfiguration()));
 
