@@ -60,7 +60,8 @@ public partial class LogoEditorControl : UserControl
             return;
         }
 
-        // The chosen image is copied first, because loading overwrites the file it reads.
+        // The chosen image is copied into the logo folder; that copy is the source the editor
+        // keeps and re-converts.
         var copy = _viewModel.CopyImageToLogoDir(dlg.FileName);
         if (!string.IsNullOrEmpty(copy))
         {
