@@ -286,7 +286,10 @@ namespace ZenvoVo.IO.Bulk
 				// from the WriteMode getter, which reads the driver, so setting the read mode
 				// keeps the write mode.
 				_readMode = value != UsbBulkMode.UsbbulkModeBitAllowShortRead ? UsbBulkMode.UsbbulkModeBitDefault : value;
-				var iRetVal = NativeMethods.SetMode(DeviceHandle, (uint) _readMode | (uint) WriteMode);
+				if (NativeMethods.SetMode(DeviceHandle, (uint) _readMode | (uint) WriteMode) == 0)
+				{
+					throw new PTIException("ReadMode could not be set");
+				}
 			}
 		}
 
@@ -316,7 +319,10 @@ namespace ZenvoVo.IO.Bulk
 				_writeMode = value != UsbBulkMode.UsbbulkModeBitAllowShortWrite
 					? UsbBulkMode.UsbbulkModeBitDefault
 					: value;
-				var iRetVal = NativeMethods.SetMode(DeviceHandle, (uint) ReadMode | (uint) _writeMode);
+				if (NativeMethods.SetMode(DeviceHandle, (uint) ReadMode | (uint) _writeMode) == 0)
+				{
+					throw new PTIException("WriteMode could not be set");
+				}
 			}
 		}
 
@@ -425,6 +431,15 @@ namespace ZenvoVo.IO.Bulk
 					new IndexOutOfRangeException());
 			}
 
+			// Another id needs its own handle and descriptor, so the old device is closed and its
+			// cached details are dropped before DeviceId changes.
+			if (id != DeviceId)
+			{
+				Close();
+				_initialized = false;
+				_serialNumber = _vendorName = _productName = null;
+			}
+
 			DeviceId = id;
 			Open();
 		}
@@ -443,24 +458,26 @@ namespace ZenvoVo.IO.Bulk
 
 			DeviceHandle = NativeMethods.Open((uint) DeviceId);
 
-			// The descriptor and device info are read only on the first successful open. Later
-			// reopens reuse ProductId, VendorId, InterfaceNo and DeviceName.
+			// A 0 handle means the driver has no device at this id.
+			if (DeviceHandle == 0)
+			{
+				throw new PTIException(string.Format(CultureInfo.CurrentCulture, "Invalid id used, {0} does not exist",
+					DeviceId));
+			}
+
+			// The descriptor and device info are read only on the first successful open of an id.
+			// Later reopens of that id reuse ProductId, VendorId, InterfaceNo and DeviceName.
 			if (!_initialized)
 			{
 				var info = new UsbBulkDevInfo();
 				var configDescriptor = new byte[255];
 
-				// A 0 handle means the driver has no device at this id.
-				if (DeviceHandle == 0)
-				{
-					throw new PTIException(string.Format(CultureInfo.CurrentCulture, "Invalid id used, {0} does not exist",
-						DeviceId));
-				}
-
 				// The descriptor bytes are only used to test success. A 0 return from the driver
-				// means failure.
+				// means failure, and the handle just opened is closed again.
 				if (NativeMethods.GetConfigDescriptor(DeviceHandle, configDescriptor, configDescriptor.Length) == 0)
 				{
+					NativeMethods.Close(DeviceHandle);
+					DeviceHandle = 0;
 					throw new PTIException("The config descriptor could not retrieved");
 				}
 
@@ -586,12 +603,14 @@ namespace ZenvoVo.IO.Bulk
 			return NativeMethods.SetupRequest(DeviceHandle, ref setupRequest, buffer, ref bufferSize, timeOut);
 		}
 
-		public int SendSetupReq(ref UsbBulkSetupRequest setupRequest, byte[] buffer, ref uint bufferSize, uint timeOut)
+		public unsafe int SendSetupReq(ref UsbBulkSetupRequest setupRequest, byte[] buffer, ref uint bufferSize, uint timeOut)
 		{
-			// This call does not pin the array. The address stays valid only while the caller
-			// keeps the buffer pinned.
-			return SendSetupReq(ref setupRequest, Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0),
-				ref bufferSize, timeOut);
+			// The array is pinned for the native call, so the GC cannot move it while the driver
+			// reads or writes it.
+			fixed (byte* pBuffer = buffer)
+			{
+				return SendSetupReq(ref setupRequest, (IntPtr) pBuffer, ref bufferSize, timeOut);
+			}
 		}
 
 		public int SendSetupReq(byte bRequestType, byte bRequest, int wValue, int wIndex,
@@ -611,7 +630,7 @@ namespace ZenvoVo.IO.Bulk
 			req.wLength = (ushort) wLength;
 
 			var status = SendSetupReq(ref req,
-				Marshal.UnsafeAddrOfPinnedArrayElement(buffer, 0),
+				buffer,
 				ref bufferLenWatcher,
 				(uint) timeOut);
 

@@ -147,7 +147,12 @@ namespace ZenvoVo.IO.Bulk
             if(eventOccurred != UsbBulkDeviceEvent.Removed)
                 return;
             // Handle device removed event for DeviceInstances (devices Managed by UsbBulkManager)
-            var instances = s_globalInst.ObjInstances.FindAll(d => d.DeviceIndex == deviceIndex);
+            // The list is changed by callers on other threads, so it is read under the global lock.
+            List<DeviceInstances> instances;
+            lock (GlobalLockObject)
+            {
+                instances = s_globalInst.ObjInstances.FindAll(d => d.DeviceIndex == deviceIndex);
+            }
 
             foreach (var instance in instances)
             {
@@ -168,14 +173,20 @@ namespace ZenvoVo.IO.Bulk
         {
             // DeviceInstances uses default struct equality, so Remove deletes the first entry with
             // the same index and instance.
-            s_globalInst.ObjInstances.Remove(new DeviceInstances(deviceId, usbBulkDevice));
+            lock (GlobalLockObject)
+            {
+                s_globalInst.ObjInstances.Remove(new DeviceInstances(deviceId, usbBulkDevice));
+            }
         }
 
         public static void AddDevice(int deviceId, UsbBulkDevice usbBulkDevice )
         {
             // Each OnRemove subscription adds an entry and duplicates are kept. Each unsubscribe
             // removes one entry.
-            s_globalInst.ObjInstances.Add(new DeviceInstances(deviceId, usbBulkDevice));
+            lock (GlobalLockObject)
+            {
+                s_globalInst.ObjInstances.Add(new DeviceInstances(deviceId, usbBulkDevice));
+            }
         }
 
         public static void AddEventHandler(UsbBulkDevice usbBulkDevice, EventHandler value)
@@ -216,11 +227,11 @@ namespace ZenvoVo.IO.Bulk
             const int maxSize = 256;
             var driverDate = new StringBuilder(maxSize);
             
-            // Both arrays have MaxNumDevices - 1 entries, which is 255, covering indices 0 to 254.
+            // Both arrays have MaxNumDevices entries, which is 256, covering ids 0 to 255.
             s_globalInst = new UsbBulkDeviceInstance
             {
-                DeviceIdPresent = new bool[UsbBulkDevice.MaxNumDevices - 1],
-                OpenCnt = new int[UsbBulkDevice.MaxNumDevices - 1],
+                DeviceIdPresent = new bool[UsbBulkDevice.MaxNumDevices],
+                OpenCnt = new int[UsbBulkDevice.MaxNumDevices],
                 AllowedDeviceList = new List<UsbIdList>(),
                 ObjInstances = new List<DeviceInstances>()
             };
@@ -249,7 +260,10 @@ namespace ZenvoVo.IO.Bulk
             // UsbBulkDevice instance.
             var device = NativeMethods.Open((uint)id);
 
-            if (NativeMethods.GetSN(device, serialNumber, (uint)serialNumber.Capacity) != 0)
+            NativeMethods.GetSN(device, serialNumber, (uint)serialNumber.Capacity);
+            // The handle is closed whether or not a serial number came back; 0 means none was
+            // opened.
+            if (device != 0)
             {
                 NativeMethods.Close(device);
             }

@@ -24,7 +24,7 @@ namespace ZenvoVo.IO.File
 			switch (format)
 			{
 				case FileFormats.PIN:
-					Visualizer.ConversionType = ByteConversionTypes.FormattedDecimalString;
+					Visualizer.ConversionType = ByteConversionTypes.ASCII;
 					AutoNewline = true;
 					break;
 				case FileFormats.BIN:

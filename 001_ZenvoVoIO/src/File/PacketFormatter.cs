@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ZenvoVo.Core;
 using ZenvoVo.Core.Format;
 using ZenvoVo.Core.Transport;
@@ -55,10 +56,12 @@ namespace ZenvoVo.IO.File
 					return bytes.ByteArrayToDecString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
 				case ByteConversionTypes.Hex:
 					return bytes.ByteArrayToHexString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
-				// Both spellings of the ASCII member share one branch.
+				// Both spellings of the ASCII member share one branch. A byte above 0x7F has no ASCII
+				// character, so it is written as \xXX with its hex code.
 				case ByteConversionTypes.Ascii:
 				case ByteConversionTypes.ASCII:
-					return bytes.ByteArrayToASCIIString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+					return string.Join(delimeter, bytes.Select(b => b < 0x80 ? ((char) b).ToString() : $"\\x{b:X2}"))
+						.ToByteArray(ByteConversionTypes.ASCII);
 				// Any other ConversionType value throws instead of passing the bytes through.
 				default:
 					throw new ArgumentOutOfRangeException();

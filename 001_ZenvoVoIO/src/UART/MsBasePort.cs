@@ -147,8 +147,9 @@ namespace ZenvoVo.IO.UART
 
         #region Helper Methods
         /// <summary>
-        /// Sleeps ReadDelay, then spins until a byte is buffered or ReadTimeout passes. It ends
-        /// quietly on timeout, and the caller then sees zero bytes.
+        /// Sleeps ReadDelay, then spins until a byte is buffered or ReadTimeout passes; an infinite
+        /// (-1 ms) ReadTimeout never passes. It ends quietly on timeout, and the caller then sees
+        /// zero bytes.
         /// </summary>
         private void BlockForData()
         {
@@ -162,7 +163,7 @@ namespace ZenvoVo.IO.UART
                 Thread.SpinWait(1);
                 var read_now = DateTime.Now;
                 var delta = read_now - read_start;
-                if (delta > ReadTimeout)
+                if (delta > ReadTimeout && ReadTimeout != Timeout.InfiniteTimeSpan)
                 {
                     break;
                 }

@@ -62,7 +62,7 @@ namespace ZenvoVo.IO.UART
                 case Handshake_XonXoff:
                     return Handshake.XOnXOff;
                 default:
-                    throw new ArgumentException("Unknown handshake: {0}", handshake);
+                    throw new ArgumentException($"Unknown handshake: {handshake}", nameof(handshake));
             }
         }
         /// <summary>
@@ -79,7 +79,7 @@ namespace ZenvoVo.IO.UART
                 case StopBits_Two:
                     return StopBits.Two;
                 default:
-                    throw new ArgumentException("Unknown stop bits: {0}", stopBits);
+                    throw new ArgumentException($"Unknown stop bits: {stopBits}", nameof(stopBits));
             }
         }
 
@@ -101,7 +101,7 @@ namespace ZenvoVo.IO.UART
                 case Parity_Space:
                     return Parity.Space;
                 default:
-                    throw new ArgumentException("Unknown parity: {0}", parity);
+                    throw new ArgumentException($"Unknown parity: {parity}", nameof(parity));
             }
         }
     }

@@ -72,4 +72,27 @@ public sealed class SerialPortTests : IDisposable
         Assert.Throws<TimeoutException>(() => port.ReadN(1));
         Assert.InRange(watch.ElapsedMilliseconds, 1300, 5000);
     }
+
+    [Fact]
+    public async Task PrinterPort_SendWaitsForLateReplyWhenReadTimeoutIsInfinite()
+    {
+        using var port = new SerialPortBuilder(PortName)
+            .SetUartLibrary(SerialLibraries.Microsoft)
+            .SetReadTimeout(Timeout.InfiniteTimeSpan)
+            .SetReadDelay(TimeSpan.Zero)
+            .Build();
+        using var farIn = new FileStream(FarName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        using var farOut = new FileStream(FarName, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
+
+        Assert.True(port.Open());
+        var send = Task.Run(() => port.Send(new byte[] { 0x03, 0xFC, 0x01, 0x00 }));
+        var request = new byte[4];
+        var read = Task.Run(() => farIn.Read(request, 0, 4));
+        Assert.Same(read, await Task.WhenAny(read, Task.Delay(3000)));
+        await Task.Delay(300);
+        farOut.Write(new byte[] { 0x06 }, 0, 1);
+        farOut.Flush();
+        Assert.Same(send, await Task.WhenAny(send, Task.Delay(3000)));
+        Assert.Equal(new byte[] { 0x06 }, await send);
+    }
 }

@@ -12,7 +12,7 @@ public class WriterTests
     [Theory]
     [InlineData(FileFormats.BIN, "TX \u0001\u007F$RX \u00AA")]
     [InlineData(FileFormats.TXT, "TX 01 7F 24~RX AA~")]
-    [InlineData(FileFormats.PIN, "TX 01 715 24~RX 1010~")]
+    [InlineData(FileFormats.PIN, "TX \u0001 \u007F $~RX \\xAA~")]
     public void Writers_LogOneExchangeInEachFormat(FileFormats format, string expected)
     {
         expected = expected.Replace("~", Environment.NewLine);
