@@ -43,17 +43,19 @@ namespace ZenvoVo.Dongle
             try
             {
                 // Fork the upgrade process
-                Process process = Process.Start(startInfo);
-                if (process == null)
+                using (Process process = Process.Start(startInfo))
                 {
-                    return false;
+                    if (process == null)
+                    {
+                        return false;
+                    }
+
+                    // Wait up to 60 seconds for the process to complete
+                    process.WaitForExit(60000);
+
+                    // Check for a 0 exit code
+                    success = process.HasExited && process.ExitCode == 0;
                 }
-
-                // Wait up to 60 seconds for the process to complete
-                process.WaitForExit(60000);
-
-                // Check for a 0 exit code
-                success = process.HasExited && process.ExitCode == 0;
 
                 // Clean up the temporary path
                 File.Delete(tempPath);

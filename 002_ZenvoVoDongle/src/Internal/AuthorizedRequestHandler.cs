@@ -72,6 +72,7 @@ namespace ZenvoVo.Dongle.Internal
 
 				// Await the request
 				HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
+				responseCode = response.StatusCode;
 
 				if (response.StatusCode == HttpStatusCode.OK)
 				{
@@ -83,6 +84,7 @@ namespace ZenvoVo.Dongle.Internal
 				if (ex.Response != null)
 				{
 					responseCode = ((HttpWebResponse)ex.Response).StatusCode;
+					ex.Response.Close();
 				}
 			}
 			catch (Exception ex)

@@ -26,7 +26,7 @@ namespace ZenvoVo.Dongle.Internal
 		}
 
 		/// <summary>
-		/// Gets the content length of the response
+		/// Gets the content length of the response, or -1 if the response gives none
 		/// </summary>
 		private int Length { get; }
 
@@ -62,7 +62,15 @@ namespace ZenvoVo.Dongle.Internal
 		public byte[] ReadBytesAsync()
 		{
 			using (BinaryReader reader = GetBinaryReader())
+			using (MemoryStream content = new MemoryStream())
 			{
+				if (reader != null && Length < 0)
+				{
+					// No content length (e.g. a chunked response): read to the end of the stream
+					reader.BaseStream.CopyTo(content);
+					return content.ToArray();
+				}
+
 				return reader == null ? new byte[0] : reader.ReadBytes(Length);
 			}
 		}

@@ -35,6 +35,7 @@ public class DongleTests
     /// <summary>
     /// Serves <c>/fw.bin</c> on 127.0.0.1 (any other path is 404) and downloads it with the CRC32 and
     /// link given; null link or CRC32 give the info no such field, "-" gives no info at all.
+    /// A chunked answer carries no content length.
     /// </summary>
     [Theory]
     [InlineData("/fw.bin", null, true)]
@@ -42,7 +43,8 @@ public class DongleTests
     [InlineData("/missing.bin", null, false)]
     [InlineData("not a link", null, false)]
     [InlineData("-", null, false)]
-    public async Task DownloadFirmware_ReturnsTheFileOnlyWhenItsCrc32Matches(string link, string crc, bool accepted)
+    [InlineData("/fw.bin", null, true, true)]
+    public async Task DownloadFirmware_ReturnsTheFileOnlyWhenItsCrc32Matches(string link, string crc, bool accepted, bool chunked = false)
     {
         var firmware = new byte[3000];
         new Random(7).NextBytes(firmware);
@@ -60,7 +62,14 @@ public class DongleTests
             var context = await listener.GetContextAsync();
             if (context.Request.Url.AbsolutePath == "/fw.bin" && context.Request.Headers["x-api-key"] == "key")
             {
-                context.Response.ContentLength64 = firmware.Length;
+                if (chunked)
+                {
+                    context.Response.SendChunked = true;
+                }
+                else
+                {
+                    context.Response.ContentLength64 = firmware.Length;
+                }
                 await context.Response.OutputStream.WriteAsync(firmware, 0, firmware.Length);
             }
             else
