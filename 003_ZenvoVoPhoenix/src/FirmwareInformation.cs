@@ -170,13 +170,13 @@ namespace ZenvoVo.Phoenix
             StringBuilder stringBuilder = new StringBuilder();
 
             // Uses local time when the text is built, not when the data was read.
-            stringBuilder.AppendFormat("Date: {0:MM/dd/yyyy h:mm:ss tt}", System.DateTime.Now);
-            stringBuilder.AppendFormat("Serial#: {0}", SerialNumber);
-            stringBuilder.AppendFormat("Core SN#: {0}", CoreSerialNumber);
-            stringBuilder.AppendFormat("Model: {0}", Model.GetEnumName());
-            stringBuilder.AppendFormat("Revlev: {0}", RevLev);
-            stringBuilder.AppendFormat("Extra: {0}", Extra);
-            stringBuilder.AppendFormat("Summary: {0}", Summary);
+            stringBuilder.AppendFormat("Date: {0:MM/dd/yyyy h:mm:ss tt}", System.DateTime.Now).AppendLine();
+            stringBuilder.AppendFormat("Serial#: {0}", SerialNumber).AppendLine();
+            stringBuilder.AppendFormat("Core SN#: {0}", CoreSerialNumber).AppendLine();
+            stringBuilder.AppendFormat("Model: {0}", Model.GetEnumName()).AppendLine();
+            stringBuilder.AppendFormat("Revlev: {0}", RevLev).AppendLine();
+            stringBuilder.AppendFormat("Extra: {0}", Extra).AppendLine();
+            stringBuilder.AppendFormat("Summary: {0}", Summary).AppendLine();
 
             if (!string.IsNullOrEmpty(ErrorString))
             {
@@ -187,12 +187,12 @@ namespace ZenvoVo.Phoenix
 
             stringBuilder.AppendLine();
             stringBuilder.AppendLine("Configuration");
-            stringBuilder.AppendFormat("Font: {0}", ActiveFont.GetEnumName());
-            stringBuilder.AppendFormat("Bold: {0}", IsBoldEnabled);
-            stringBuilder.AppendFormat("Underline: {0}", IsUnderlineMode);
-            stringBuilder.AppendFormat("2x Height: {0}", IsDoubleHeightMode);
-            stringBuilder.AppendFormat("2x Width: {0}", IsDoubleWidthMode);
-            stringBuilder.AppendFormat("Justification: {0}", Justification.GetEnumName());
+            stringBuilder.AppendFormat("Font: {0}", ActiveFont.GetEnumName()).AppendLine();
+            stringBuilder.AppendFormat("Bold: {0}", IsBoldEnabled).AppendLine();
+            stringBuilder.AppendFormat("Underline: {0}", IsUnderlineMode).AppendLine();
+            stringBuilder.AppendFormat("2x Height: {0}", IsDoubleHeightMode).AppendLine();
+            stringBuilder.AppendFormat("2x Width: {0}", IsDoubleWidthMode).AppendLine();
+            stringBuilder.AppendFormat("Justification: {0}", Justification.GetEnumName()).AppendLine();
 
             return stringBuilder.ToString();
         }

@@ -11,7 +11,7 @@ namespace ZenvoVo.Phoenix
     /// </summary>
     public interface ISettingsFile
     {
-        /// <summary>Gets the coin ticket lines (their count bounds the lines of every ticket).</summary>
+        /// <summary>Gets the coin ticket lines.</summary>
         ReadOnlyCollection<string> CoinLines { get; }
 
         /// <summary>Reads the file; anything but Success means it was refused.</summary>

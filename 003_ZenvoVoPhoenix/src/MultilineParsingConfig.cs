@@ -119,13 +119,13 @@ namespace ZenvoVo.Phoenix
 
         /// <summary>
         /// The duplicate keys are optional: a null or empty key passes, and a non-empty key must be
-        /// 16 chars or fewer with every char at most 128.
+        /// 16 chars or fewer with every char below 128 (ASCII).
         /// </summary>
         private void Validate()
         {
             if (!string.IsNullOrEmpty(DuplicateKey1))
             {
-                if (DuplicateKey1.Length > 16 || !DuplicateKey1.All(c => c <= 128))
+                if (DuplicateKey1.Length > 16 || !DuplicateKey1.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -133,7 +133,7 @@ namespace ZenvoVo.Phoenix
             }
             if (!string.IsNullOrEmpty(DuplicateKey2))
             {
-                if (DuplicateKey2.Length > 16 || !DuplicateKey2.All(c => c <= 128))
+                if (DuplicateKey2.Length > 16 || !DuplicateKey2.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -141,7 +141,7 @@ namespace ZenvoVo.Phoenix
             }
             if (!string.IsNullOrEmpty(DuplicateKey3))
             {
-                if (DuplicateKey3.Length > 16 || !DuplicateKey3.All(c => c <= 128))
+                if (DuplicateKey3.Length > 16 || !DuplicateKey3.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -149,21 +149,21 @@ namespace ZenvoVo.Phoenix
             }
             if (!string.IsNullOrEmpty(DuplicateKey4))
             {
-                if (DuplicateKey4.Length > 16 || !DuplicateKey4.All(c => c <= 128))
+                if (DuplicateKey4.Length > 16 || !DuplicateKey4.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                 }
             }
 
-            // The pre-parse key is checked only when pre-parsing is enabled; otherwise any key
-            // value is accepted.
-            if (!PreParsingEnabled)
+            // The pre-parse key may be null or empty only when pre-parsing is disabled; a key that
+            // is given is checked either way, since Serialize writes it.
+            if (!PreParsingEnabled && string.IsNullOrEmpty(PreParsingKey))
             {
                 return;
             }
 
-            if (!string.IsNullOrEmpty(PreParsingKey) && PreParsingKey.Length <= 16 && PreParsingKey.All(c => c <= 128))
+            if (!string.IsNullOrEmpty(PreParsingKey) && PreParsingKey.Length <= 16 && PreParsingKey.All(c => c < 128))
             {
                 return;
             }

@@ -207,8 +207,8 @@ namespace PhoenixTools
             {
                 return "";
             }
-            // A PM clock value below 12 is shifted by 12 hours before display. For example, 03:15
-            // read from the printer becomes 15:15, shown as "03:15 PM"; 12:30 stays 12:30 PM.
+            // ReadRTC already gives PM times as 12:00 or later (15:15 shows as "03:15 PM"), so this
+            // shift acts only on a PM value below 12, which ReadRTC does not return.
             if (format == RTCFormat.PM && time.Hour < 12)
             {
                 time = time.AddHours(12);

@@ -69,8 +69,8 @@ namespace ZenvoVo.Phoenix.Configuration
 
         public ReadOnlyCollection<string> CoinLines
         {
-            // A read-only view over the current list. SetLineContents replaces the list, so a view
-            // taken earlier keeps showing the old contents.
+            // A read-only view over the current list. SetLineContents and Load replace the list, so
+            // a view taken earlier keeps showing the old contents.
             get { return _mCoinLines.AsReadOnly(); }
         }
 
@@ -162,10 +162,10 @@ namespace ZenvoVo.Phoenix.Configuration
         }
 
         /// <summary>
-        /// Save settings to file
+        /// Save settings to file, in the layout Load reads
         /// </summary>
         /// <param name="path"></param>
-        public ReturnCode Save(string path)
+        public virtual ReturnCode Save(string path)
         {
             // StreamWriter with a path overwrites any existing file. The using block flushes and
             // closes it before Success is returned.
@@ -173,18 +173,14 @@ namespace ZenvoVo.Phoenix.Configuration
             {
                 //write the header portion of the file
                 writer.WriteLine(PrinterType);
-                writer.WriteLine(CoinSymbol);
-                writer.WriteLine(NoteSymbol);
-                writer.WriteLine(PayoutSymbol);
                 writer.WriteLine(CoinDataMultiplier);
                 writer.WriteLine(NoteDataMultiplier);
                 writer.WriteLine(PayoutDataMultiplier);
                 writer.WriteLine(CoinDecimalPlaces);
-                writer.WriteLine(NoteDecimalPlaces);
-                writer.WriteLine(PayoutDecimalPlaces);
-                writer.WriteLine(CoinEnabled);
-                writer.WriteLine(NoteEnabled);
-                writer.WriteLine(PayoutEnabled);
+                writer.WriteLine(CoinEnabled ? 1 : 0);
+                writer.WriteLine(NoteEnabled ? 1 : 0);
+                writer.WriteLine(PayoutEnabled ? 1 : 0);
+                writer.WriteLine(IncludeSymbol ? 1 : 0);
                 writer.WriteLine(Logo1Path);
                 writer.WriteLine(Logo2Path);
                 writer.WriteLine(Logo3Path);
@@ -205,26 +201,26 @@ namespace ZenvoVo.Phoenix.Configuration
                     writer.WriteLine(line);
                 }
 
-                // Each tuple becomes three lines in the order size, height, line type.
+                // Each tuple becomes three numbers in the order size, height, line type.
                 foreach (var param in _mCoinTextParams)
                 {
-                    writer.WriteLine(param.Item1);
-                    writer.WriteLine(param.Item2);
-                    writer.WriteLine(param.Item3);
+                    writer.WriteLine((int)param.Item1);
+                    writer.WriteLine((int)param.Item2);
+                    writer.WriteLine((int)param.Item3);
                 }
 
                 foreach (var param in _mNoteTextParams)
                 {
-                    writer.WriteLine(param.Item1);
-                    writer.WriteLine(param.Item2);
-                    writer.WriteLine(param.Item3);
+                    writer.WriteLine((int)param.Item1);
+                    writer.WriteLine((int)param.Item2);
+                    writer.WriteLine((int)param.Item3);
                 }
 
                 foreach (var param in _mPayoutTextParams)
                 {
-                    writer.WriteLine(param.Item1);
-                    writer.WriteLine(param.Item2);
-                    writer.WriteLine(param.Item3);
+                    writer.WriteLine((int)param.Item1);
+                    writer.WriteLine((int)param.Item2);
+                    writer.WriteLine((int)param.Item3);
                 }
             }
 
@@ -278,12 +274,13 @@ namespace ZenvoVo.Phoenix.Configuration
             Logo3Path = lines[11];
 
             // Text blocks start at 12, 22 and 32 and hold ten lines each.
-            _mCoinLines.AddRange(lines.Skip(12).Take(10));
-            _mNoteLines.AddRange(lines.Skip(22).Take(10));
-            _mPayoutLines.AddRange(lines.Skip(32).Take(10));
+            _mCoinLines = lines.Skip(12).Take(10).ToList();
+            _mNoteLines = lines.Skip(22).Take(10).ToList();
+            _mPayoutLines = lines.Skip(32).Take(10).ToList();
 
             // Parameter blocks start at 42, 72 and 102 and hold 30 lines each, taken as groups of
             // three, so each block gives ten tuples.
+            _mCoinTextParams = new List<Tuple<GamingFontSizes, GamingFontHeights, GamingTicketLineTypes>>();
             var buffer = lines.Skip(42).Take(30).ToArray().Split(3);
             foreach (var b in buffer)
             {
@@ -295,6 +292,7 @@ namespace ZenvoVo.Phoenix.Configuration
                 _mCoinTextParams.Add(Tuple.Create(f, h, t));
             }
 
+            _mNoteTextParams = new List<Tuple<GamingFontSizes, GamingFontHeights, GamingTicketLineTypes>>();
             buffer = lines.Skip(72).Take(30).ToArray().Split(3);
             foreach (var b in buffer)
             {
@@ -304,6 +302,7 @@ namespace ZenvoVo.Phoenix.Configuration
                 _mNoteTextParams.Add(Tuple.Create(f, h, t));
             }
 
+            _mPayoutTextParams = new List<Tuple<GamingFontSizes, GamingFontHeights, GamingTicketLineTypes>>();
             buffer = lines.Skip(102).Take(30).ToArray().Split(3);
             foreach (var b in buffer)
             {

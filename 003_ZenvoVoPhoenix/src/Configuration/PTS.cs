@@ -8,10 +8,10 @@ namespace ZenvoVo.Phoenix.Configuration
 {
     /// <summary>
     /// Reads a legacy .pts layout file. It holds what a G58 file holds, but with a currency
-    /// symbol and decimal places for each ticket: 16 header lines in the order G58.Save writes them
-    /// (printer type; coin, note and payout symbols as character codes; three multipliers; three
-    /// decimal places; three enabled flags; three logo paths), then ten text lines per ticket and
-    /// ten lines of font size, font height and line type per ticket: 136 lines in all.
+    /// symbol and decimal places for each ticket: 16 header lines (printer type; coin, note and
+    /// payout symbols as character codes; three multipliers; three decimal places; three enabled
+    /// flags; three logo paths), then ten text lines per ticket and ten lines of font size, font
+    /// height and line type per ticket: 136 lines in all.
     /// </summary>
     public class PTS : G58
     {
@@ -57,6 +57,27 @@ namespace ZenvoVo.Phoenix.Configuration
                     (GamingTicketLineTypes)(byte)ReadInt(b[2]))), types[i]);
             }
 
+            return ReturnCode.Success;
+        }
+
+        /// <summary>
+        /// Writes the layout Load reads: symbols as character codes, flags as 1 or 0 and line
+        /// parameters as numbers.
+        /// </summary>
+        public override ReturnCode Save(string path)
+        {
+            var types = new[] { GamingTicketTypes.Coin, GamingTicketTypes.Note, GamingTicketTypes.Payout };
+            var header = new object[]
+            {
+                PrinterType, (int)CoinSymbol, (int)NoteSymbol, (int)PayoutSymbol,
+                CoinDataMultiplier, NoteDataMultiplier, PayoutDataMultiplier,
+                CoinDecimalPlaces, NoteDecimalPlaces, PayoutDecimalPlaces,
+                CoinEnabled ? 1 : 0, NoteEnabled ? 1 : 0, PayoutEnabled ? 1 : 0,
+                Logo1Path, Logo2Path, Logo3Path,
+            };
+            File.WriteAllLines(path, header.Select(h => h.ToString())
+                .Concat(types.SelectMany(GetLineData))
+                .Concat(types.SelectMany(GetLineConfigs).SelectMany(p => new[] { p.Item1.ToString("D"), p.Item2.ToString("D"), p.Item3.ToString("D") })));
             return ReturnCode.Success;
         }
     }

@@ -244,9 +244,8 @@ namespace ZenvoVo.Phoenix.GamingTicket
             {
                 var builder = new GamingTicketBuilder(ticketType);
 
-                // The multiplier is cut to a byte here, so settings above 255 lose their high bits
-                // even though the model holds a ushort.
-                builder.SetCurrencyMultiplier((byte)file.GetMultiplier(ticketType));
+                // The model holds the multiplier as a ushort, two bytes on the wire.
+                builder.SetCurrencyMultiplier((ushort)file.GetMultiplier(ticketType));
                 builder.SetCurrencySymbol(file.GetSymbol(ticketType));
                 builder.SetDecimalPlace((byte)file.GetDecimalPlaces(ticketType));
                 builder.SetLineCount(file.GetLineCount(ticketType));
@@ -254,9 +253,9 @@ namespace ZenvoVo.Phoenix.GamingTicket
                 var configs = file.GetLineConfigs(ticketType);
                 var data = file.GetLineData(ticketType);
                 var lines = new List<GamingTicketLine>();
-                // The line loop is bounded by the coin line count for every ticket type, and data
-                // and configs must have at least that many entries.
-                for (var n = 0; n < file.CoinLines.Count; n++)
+                // Each ticket type takes its own line count, and configs must have at least that
+                // many entries.
+                for (var n = 0; n < file.GetLineCount(ticketType); n++)
                 {
                     var line = new GamingTicketLine()
                     {
@@ -548,10 +547,10 @@ namespace ZenvoVo.Phoenix.GamingTicket
 
             try
             {
-                // Byte 0 is cast straight to the ticket type with the enabled bit not masked off,
-                // and Enabled is not read back; it stays at the builder's default of true.
-                var ticketType = (GamingTicketTypes)data[0];
+                // Byte 0 holds the ticket type with the 0x10 enabled bit, as Serialize writes it.
+                var ticketType = (GamingTicketTypes)(data[0] & ~0x10);
                 var builder = new GamingTicketBuilder(ticketType);
+                builder.SetEnabled((data[0] & 0x10) != 0);
                 // Bytes 1 and 2 hold the multiplier, high byte first, the same order Serialize
                 // writes.
                 builder.SetCurrencyMultiplier(data.Slice(1, 2).BigEndianToUshort());
@@ -772,11 +771,15 @@ namespace ZenvoVo.Phoenix.Internal
             }
 
             var hours = this.Hours.FromLsbBCD();
-            // In AM format, hours 13 to 23 are folded down by 12. PM values are used as stored, so
-            // a PM afternoon hour read back from From stays below 12.
+            // In AM format, hours 13 to 23 are folded down by 12. In PM format, hours below 12 are
+            // moved up by 12, so a PM 03 reads back as 15 and a PM 12 (noon) stays 12.
             if (this.Format == RTCFormat.AM && hours > 12 && hours < 24)
             {
                 hours -= 12;
+            }
+            else if (this.Format == RTCFormat.PM && hours < 12)
+            {
+                hours += 12;
             }
 
             if (hours < 0 || hours > 23)

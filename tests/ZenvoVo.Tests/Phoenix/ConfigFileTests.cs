@@ -164,4 +164,37 @@ public class ConfigFileTests
             return stream.ToArray();
         }
     }
+
+    [Theory]
+    [InlineData(".g58", "1,5,100,1,2,1,0,1,1,l1.bmp,l2.bmp,l3.bmp")]
+    [InlineData(".pts", "1,36,163,8364,1,1,1,2,0,1,1,0,1,,,")]
+    public void LegacyLayout_SavedThenLoadedAgain_KeepsTheTickets(string extension, string header)
+    {
+        G58 file = extension == ".g58" ? new G58() : new PTS();
+        file.Load(Write(extension, header.Split(',').Concat(Body())));
+        var before = GamingTicketBuilder.FromSettingsFile(file);
+        string path = Write(extension, new string[0]);
+
+        Assert.Equal(ReturnCode.Success, file.Save(path));
+        Assert.Equal(ReturnCode.Success, file.Load(path));
+        var after = GamingTicketBuilder.FromSettingsFile(file);
+
+        Assert.Equal(10, file.GetLineCount(GamingTicketTypes.Note));
+        Assert.Equal(before.Select(t => t.Serialize()), after.Select(t => t.Serialize()));
+        Assert.Equal(before.SelectMany(t => t.Lines.Select(l => l.Content)), after.SelectMany(t => t.Lines.Select(l => l.Content)));
+    }
+
+    [Fact]
+    public void FromSettingsFile_GivesEachTicketItsOwnNumberOfLines()
+    {
+        var file = new G58();
+        var format = Tuple.Create(GamingFontSizes.Small, GamingFontHeights.Normal, GamingTicketLineTypes.Text);
+        foreach (var (type, count) in new[] { (GamingTicketTypes.Coin, 2), (GamingTicketTypes.Note, 3), (GamingTicketTypes.Payout, 1) })
+        {
+            file.SetLineContents(Block(i => $"L{i}", count), type);
+            file.SetLineContentParameters(Enumerable.Repeat(format, count), type);
+        }
+
+        Assert.Equal(new[] { 2, 3, 1 }, GamingTicketBuilder.FromSettingsFile(file).Select(t => t.Lines.Count));
+    }
 }

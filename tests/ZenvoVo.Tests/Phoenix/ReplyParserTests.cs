@@ -4,6 +4,7 @@ using System.Text;
 using Xunit;
 using ZenvoVo.Core;
 using ZenvoVo.Phoenix;
+using ZenvoVo.Phoenix.GamingTicket;
 using ZenvoVo.Phoenix.Internal;
 using ZenvoVo.Phoenix.PhonePins;
 
@@ -57,7 +58,8 @@ public class ReplyParserTests
         var rtc = Parse<PhoenixRTC>(0x01, 0x45, 0x30, 0x03, 0x29, 0x04, 0x02, 0x24);
 
         Assert.Equal(RTCFormat.PM, rtc.Format);
-        Assert.Equal(new DateTime(2024, 2, 29, 3, 30, 45), rtc.ToDateTime());
+        Assert.Equal(new DateTime(2024, 2, 29, 15, 30, 45), rtc.ToDateTime());
+        Assert.Equal(new DateTime(2024, 2, 29, 12, 0, 0), Parse<PhoenixRTC>(0x01, 0, 0, 0x12, 0x29, 0x04, 0x02, 0x24).ToDateTime());
         Assert.Equal(new DateTime(2024, 2, 29, 1, 0, 0), Parse<PhoenixRTC>(0x00, 0, 0, 0x13, 0x29, 0x04, 0x02, 0x24).ToDateTime());
         Assert.Equal(DateTime.MinValue, Parse<PhoenixRTC>(0x00, 0, 0, 0, 0x30, 0, 0x02, 0x24).ToDateTime());
         Assert.Null(Parse<PhoenixRTC>(0x00, 0x45));
@@ -149,5 +151,34 @@ public class ReplyParserTests
         Assert.Equal(ControlReg.FontD | ControlReg.Underline | ControlReg.Emphasis, info.CtrlReg);
         Assert.Equal((EscPosFonts.FontD, EscPosJustifications.Right), (info.ActiveFont, info.Justification));
         Assert.Equal("Fatal error 2, Warning 1, Warning 4", info.ErrorString);
+    }
+
+    [Fact]
+    public void FirmwareInformation_ToString_PutsEachFieldOnItsOwnLine()
+    {
+        var info = new FirmwareInformation { SerialNumber = "A1B2C3", Summary = "Phoenix SEN2" };
+
+        var lines = info.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+
+        Assert.Contains("Serial#: A1B2C3", lines);
+        Assert.Contains("Summary: Phoenix SEN2", lines);
+        Assert.Contains("Bold: False", lines);
+    }
+
+    [Fact]
+    public void TicketSetup_ReadsTheTypeAndTheEnabledBit()
+    {
+        var enabled = Parse<GamingTicketModel>(0x12, 0x00, 0x64, 2, (byte)'$', 10);
+        var disabled = Parse<GamingTicketModel>(0x03, 0x00, 0x01, 2, (byte)'$', 10);
+
+        Assert.Equal((GamingTicketTypes.Note, true, (ushort)100), (enabled.TicketType, enabled.Enabled, enabled.CurrencyMultiplier));
+        Assert.Equal((GamingTicketTypes.Payout, false), (disabled.TicketType, disabled.Enabled));
+    }
+
+    [Fact]
+    public void MultilineConfig_Disabled_StillRefusesAPreParseKeyLongerThanItsField()
+    {
+        Assert.Throws<ArgumentException>(() => new MultilineParsingConfig(false, "PREPARSEKEYWORD17", null));
+        Assert.Equal((byte)'P', new MultilineParsingConfig(false, "PAY", null).Serialize()[1]);
     }
 }
