@@ -565,14 +565,19 @@ namespace ZenvoVo.Phoenix
             }
 
             // The port is kept open and the printer marked locked for the whole multi-command
-            // ticket programming sequence. Both flags are cleared only after WriteTicket returns.
+            // ticket programming sequence. Both flags are cleared in finally, also when it throws.
             SerialDevice.DoNotClosePort = true;
             IsLocked = true;
-            var gtprog = new GamingTicketProgrammer(this);
-            ReturnCode c = gtprog.WriteTicket(ticketModel);
-            IsLocked = false;
-            SerialDevice.DoNotClosePort = false;
-            return c;
+            try
+            {
+                var gtprog = new GamingTicketProgrammer(this);
+                return gtprog.WriteTicket(ticketModel);
+            }
+            finally
+            {
+                IsLocked = false;
+                SerialDevice.DoNotClosePort = false;
+            }
         }
 
         /// <summary>
@@ -1193,13 +1198,18 @@ namespace ZenvoVo.Phoenix
         internal override IPacket SendRaw(TimeSpan delay, byte cmd, params byte[] payload)
         {
             // The previous read delay is saved and restored, so a longer wait for one slow command
-            // does not carry over to later commands. The restore runs only after SendRaw returns
-            // normally.
+            // does not carry over to later commands. The restore runs in finally, also when
+            // SendRaw throws.
             TimeSpan previous = SerialDevice.ReadDelay;
             SerialDevice.ReadDelay = delay;
-            IPacket response = SendRaw(cmd, payload);
-            SerialDevice.ReadDelay = previous;
-            return response;
+            try
+            {
+                return SendRaw(cmd, payload);
+            }
+            finally
+            {
+                SerialDevice.ReadDelay = previous;
+            }
         }
 
         /// <summary>

@@ -69,15 +69,17 @@ namespace ZenvoVo.Phoenix.Flashing
             timer.Start();
             try
             {
-                // An exception is only logged, and ret then stays None. The success message is
-                // reported whenever DoUpdate returns, whatever code it returns.
+                // An exception is logged and reported as a failure, and ret then stays None. The
+                // success message is reported only when DoUpdate returns Good.
                 ret = DoUpdate(pins);
                 timer.Stop();
-                Monitor.ReportMessage("PINs Loaded Okay.\n\nFlash time total: {0:0.##} seconds", timer.Elapsed.TotalSeconds);
+                if (ret == ReturnCode.Good)
+                    Monitor.ReportMessage("PINs Loaded Okay.\n\nFlash time total: {0:0.##} seconds", timer.Elapsed.TotalSeconds);
             }
             catch (Exception e)
             {
                 Log.ErrorFormat("Error transmitting PINs: {0}", e.Message);
+                Monitor.ReportFailure("Error transmitting PINs: {0}", e.Message);
             }
             finally
             {
@@ -99,11 +101,12 @@ namespace ZenvoVo.Phoenix.Flashing
             // 51st timeout gives up.
             int attemptRetry = 50;
             ushort check = 0;
-            double percent = 0.01;
+            double percent = 0;
             ushort packetNum = 1;
             ushort packetRetry = 0;
             while (packetNum <= 1000)
             {
+                ushort firstPin = packetRetry, checkBefore = check;
                 var packet = MakePINPacket(packetNum, pinNumbers, ref packetRetry, ref check);
                 // Packet numbers 47, 94 and so on use the longer flash-write delay.
                 var delay = packetNum % 47 == 0 ? _mcf51Je256_1KFlashTime : TimeSpan.FromMilliseconds(5);
@@ -127,14 +130,17 @@ namespace ZenvoVo.Phoenix.Flashing
                                 return ReturnCode.NoResponse;
                             }
                             Thread.SpinWait(2);
-                            break;
+                            // The same packet is sent again, so its PINs and checksum are rewound.
+                            packetRetry = firstPin;
+                            check = checkBefore;
+                            continue;
 
                         default:
                             return ReturnCode.None;
                     }
                 }
 
-                percent += 0.01;
+                percent += 0.001;
                 Monitor.ReportProgress(percent);
                 packetNum++;
             }
@@ -203,14 +209,18 @@ namespace ZenvoVo.Phoenix.Flashing
         private IPacket WriteWrapper(IPacket packet, TimeSpan readDelay)
         {
             // The read delay is never less than 5 ms. The device's previous ReadDelay is put back
-            // after the call returns.
+            // after the call, also when it throws.
             readDelay = TimeSpan.FromMilliseconds(Math.Max(TimeSpan.FromMilliseconds(5).TotalMilliseconds, readDelay.TotalMilliseconds));
             TimeSpan delay = SerialDevice.ReadDelay;
             SerialDevice.ReadDelay = readDelay;
-            IPacket result = SerialDevice.SendCommand(packet);
-            SerialDevice.ReadDelay = delay;
-
-            return result;
+            try
+            {
+                return SerialDevice.SendCommand(packet);
+            }
+            finally
+            {
+                SerialDevice.ReadDelay = delay;
+            }
         }
     }
 }

@@ -70,6 +70,7 @@ namespace ZenvoVo.Phoenix.Internal
                 // Table creation is waited for, so that a record saved right after finds the table.
                 _mConnection.CreateTableAsync<FlashUpdateRecord>().ContinueWith(results =>
                 {
+                    results.GetAwaiter().GetResult(); // a failed creation faults the wait below
                     Log.Info("Table created");
                 }).Wait();
 
@@ -95,7 +96,8 @@ namespace ZenvoVo.Phoenix.Internal
             // ReSharper disable once AsyncConverter.AwaitTaskMustBeUsed
             await _mConnection.InsertAsync(record).ContinueWith(o =>
             {
-                Log.Trace("Created new record: {0}", o.Id);
+                o.GetAwaiter().GetResult(); // a failed insert faults the returned task
+                Log.Trace("Created new record: {0}", record.Id);
             });
         }
 

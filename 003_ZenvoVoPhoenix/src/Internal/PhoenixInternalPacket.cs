@@ -102,13 +102,13 @@ namespace ZenvoVo.Phoenix.Internal
                 return PacketTypes.Invalid;
             }
 
-            // Tests byte 0 even in a multi-byte frame, so a length of 0xAA reads as ACK.
-            if (this[0] == 0xAA)
+            // Only a single byte is an ACK or NAK; in a longer frame byte 0 is the length.
+            if (Count == 1 && this[0] == 0xAA)
             {
                 return PacketTypes.ACK;
             }
 
-            if (this[0] == 0xAC)
+            if (Count == 1 && this[0] == 0xAC)
             {
                 return PacketTypes.NAK;
             }

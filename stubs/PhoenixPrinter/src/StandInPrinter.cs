@@ -123,6 +123,9 @@ public sealed class StandInPrinter : IDisposable
     /// <summary>Logos by slot; Header holds width and height.</summary>
     public Dictionary<int, Received> Logos { get; } = new Dictionary<int, Received>();
 
+    /// <summary>Number of a PIN packet lost once on the line: it is not kept and gets no reply; 0 for none.</summary>
+    public int LosePinPacket { get; set; }
+
     /// <summary>The last PIN file whose checksum verified.</summary>
     public Received Pins { get; private set; }
 
@@ -320,6 +323,12 @@ public sealed class StandInPrinter : IDisposable
         });
         On(Ext | 0x05, a =>
         {
+            if (a.Length == 52 && (a[0] << 8 | a[1]) == LosePinPacket)
+            {
+                LosePinPacket = 0;
+                return null;
+            }
+
             if (_pin == null || a.Length != 52 || (a[0] << 8 | a[1]) != _pinNext)
             {
                 return N;

@@ -181,4 +181,48 @@ public class PrinterTransferTests
             Assert.Equal(0, _fx.OpenHandles());
         }
     }
+
+    /// <summary>A valid PIN file: 10000 records of 12 decimal digits, six zero verify bytes, obfuscated.</summary>
+    private static string PinFile()
+    {
+        var plain = new List<byte>();
+        for (int r = 0; r < 10000; r++)
+        {
+            plain.AddRange(Enumerable.Range(0, 12).Select(j => (byte)((r * 3 + j) % 10)));
+            if (r < 6)
+            {
+                plain.Add(0);
+            }
+        }
+
+        return TempFile("pins.bin", plain.Select(p => (byte)((byte)~(byte)(p + 210) - 23)).ToArray());
+    }
+
+    [Fact]
+    public async Task WritePinFile_APacketLostOnTheLine_IsSentAgain()
+    {
+        var device = _fx.Device(model: (byte)PhoenixModels.Pin);
+        device.LosePinPacket = 5;
+        using var printer = new PhoenixPrinter(_fx.Port, 19200);
+
+        Assert.Equal(ReturnCode.OK, await printer.WritePINFileAsync(PinFile(), null));
+
+        Assert.Equal((1000, 50000), (device.Pins.Packets, device.Pins.Data.Count));
+    }
+
+    [Fact]
+    public async Task WritePinFile_PrinterNotAnswering_IsNotReportedAsLoaded()
+    {
+        var device = _fx.Device(model: (byte)PhoenixModels.Pin);
+        using var printer = new PhoenixPrinter(_fx.Port, 19200);
+        Assert.Equal(PhoenixModels.Pin, printer.GetModel());
+        device.Silent = true;
+        var monitor = new ProgressMonitor();
+        var messages = new List<string>();
+        monitor.OnFlashMessage += (s, e) => messages.Add(e.Message);
+
+        Assert.NotEqual(ReturnCode.OK, await printer.WritePINFileAsync(PinFile(), monitor));
+
+        Assert.DoesNotContain(messages, m => m.Contains("Okay"));
+    }
 }
