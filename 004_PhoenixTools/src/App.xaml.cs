@@ -205,7 +205,8 @@ namespace PhoenixTools
 
         /// <summary>
         /// Uses the same copy-then-delete migration as the log folder, always rooted under
-        /// AppDataDirectory.
+        /// AppDataDirectory. Returns the legacy folder if the new one cannot be created or
+        /// migration throws.
         /// </summary>
         private string InitializeLogosDirectory(string legacyLogoDirectory)
         {
@@ -213,7 +214,14 @@ namespace PhoenixTools
 
             if (!Directory.Exists(logoDirectory))
             {
-                Directory.CreateDirectory(logoDirectory);
+                try
+                {
+                    Directory.CreateDirectory(logoDirectory);
+                }
+                catch
+                {
+                    return legacyLogoDirectory;
+                }
             }
 
             if (!Directory.Exists(legacyLogoDirectory))

@@ -190,6 +190,13 @@ namespace PhoenixTools
                     catch (Exception e)
                     {
                         Logger.Error("Failed to connect to device on port {0}: {1}", CurrentPort, e.Message);
+                        // A printer opened before the failure is released, so the port is free.
+                        if (Printer != null)
+                        {
+                            Printer.OnSerialErrorEvent -= SerialDevice_OnSerialError;
+                            Printer.Dispose();
+                            Printer = null;
+                        }
                         ConnectionState = ConnectionStates.Disconnected;
                     } 
                 }

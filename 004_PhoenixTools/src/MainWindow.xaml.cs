@@ -46,6 +46,7 @@ namespace PhoenixTools
         private ObservableCollection<BaseScreen> _mControlScreens;
 
         private readonly List<string> _errorMessages = new List<string>();
+        private AutoUpdater.CheckForUpdateEventHandler _checkForUpdateHandler;
 
         public MainWindow()
         {
@@ -303,7 +304,8 @@ namespace PhoenixTools
                     this.SerialSuppression.SuppressErrors = true;
                     // The recovery window is handed DiscoverPrinter as a callback.
                     var bootloaderRecovery = new BootloaderRecovery(this.DiscoveryAgent.CurrentPort, "Bootloader Mode", this.DiscoverPrinter);
-                    _ = ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), bootloaderRecovery);
+                    // Awaited, so errors stay suppressed until the recovery window closes.
+                    await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), bootloaderRecovery);
                     this.SerialSuppression.SuppressErrors = false;
                 }
                 else if (printer.LastQuerySummary != null)
@@ -537,7 +539,9 @@ namespace PhoenixTools
             try
             {
                 AutoUpdater.Mandatory = true;
-                AutoUpdater.CheckForUpdateEvent += async (args) =>
+                // The event is static, so the handler of an earlier click is removed first.
+                AutoUpdater.CheckForUpdateEvent -= _checkForUpdateHandler;
+                _checkForUpdateHandler = async (args) =>
                 {
                     if (args == null)
                     {
@@ -562,6 +566,7 @@ namespace PhoenixTools
 
                     return;
                 };
+                AutoUpdater.CheckForUpdateEvent += _checkForUpdateHandler;
 
                 AutoUpdater.Start(App.AutoUpdateUrl, null);
             }

@@ -58,6 +58,8 @@ public partial class CustomRTCControl : ChildWindow, INotifyPropertyChanged
         };
 
         _timer.Start();
+        // However the window closes, the timer stops, so it no longer ticks or holds the window.
+        Closing += (_, _) => _timer.Stop();
 
         DataContext = this;
     }
