@@ -137,9 +137,16 @@ namespace PhoenixTools.ViewModels
 
         public MultilineParsingConfig GetDupeWordsConfig()
         {
-            // There is no catch here, so constructor exceptions reach the caller.
-            return new MultilineParsingConfig(_preParsingEnabled, _preParsingKeyword, _duplicateKeyword1, DuplicateKeyword2,
-                DuplicateKeyword3, DuplicateKeyword4);
+            try
+            {
+                return new MultilineParsingConfig(_preParsingEnabled, _preParsingKeyword, _duplicateKeyword1, DuplicateKeyword2,
+                    DuplicateKeyword3, DuplicateKeyword4);
+            }
+            catch (ArgumentException e)
+            {
+                Logger.Error(e, "Exception thrown attempting to get Dupe words config");
+                return null;
+            }
         }
 
         /// <summary>

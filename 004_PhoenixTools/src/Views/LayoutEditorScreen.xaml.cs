@@ -136,7 +136,7 @@ namespace PhoenixTools.Views
                 {
                     var phg = PHG.Load(path);
                     tickets = phg.Tickets;
-                    if (phg.Logos.Count != TicketEditors.Count)
+                    if (phg.Logos.Count != LogoEditors.Count)
                     {
                         Logger.Error("Malformed configuration file");
                         result = ReturnCode.RETURN_CODE_FILE_ERROR;

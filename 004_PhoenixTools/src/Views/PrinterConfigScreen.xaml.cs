@@ -409,9 +409,10 @@ namespace PhoenixTools.Views
                 "Successfully applied settings");
 
             
-            // The returned result comes only from the Banilla SN lock step. Earlier optional steps
-            // only log their failures, and the success dialog above is shown either way.
-            return result == ReturnCode.Success ? ScreenActionResult.Success : ScreenActionResult.Failure;
+            // The returned result comes only from the Banilla SN lock step, and only where the
+            // revision supports it. Earlier optional steps only log their failures, and the
+            // success dialog above is shown either way.
+            return result == ReturnCode.Success || !_banillaSNLockSupported ? ScreenActionResult.Success : ScreenActionResult.Failure;
         }
 
         public override async Task<ScreenActionResult> Refresh(PhoenixPrinter printer)

@@ -124,9 +124,17 @@ namespace PhoenixTools.Views
             }
 
             Log.Debug("SentryPayoutConfig: " + config);
-            // This result is logged here and is overwritten if the multi-line write runs.
+            // A failed write ends the apply here; otherwise the result is overwritten if the
+            // multi-line write runs.
             var result = printer.SetSentryPayoutConfig(config);
             Log.Debug("SetSentryPayoutConfig returned: " + result);
+            if (result != ReturnCode.Success)
+            {
+                await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative,
+                    "Error",
+                    "Failed to write Sentry payout configuration: {0}", result);
+                return ScreenActionResult.Failure;
+            }
 
             if (_viewModel.IsSentryConfig2Supported)
             {
@@ -204,7 +212,13 @@ namespace PhoenixTools.Views
             // Load the current PHG
             var phg = ZenvoVo.Phoenix.Configuration.PHG.Load(path);
 
+            // As in Apply, a configuration the view model cannot build (null) is not saved.
             phg.SentryPayoutConfiguration = _viewModel.GetConfiguration();
+            if (phg.SentryPayoutConfiguration == null)
+            {
+                return ReturnCode.IllegalArgument;
+            }
+
             if (_viewModel.IsSentryConfig2Supported)
             {
                 // With dupe support, the dupe-words config takes the multi-line slot in the file.
@@ -212,6 +226,10 @@ namespace PhoenixTools.Views
                 phg.MultilineParsingConfig = _viewModel.IsSentryDupesConfig2Supported
                     ? _viewModel.GetDupeWordsConfig()
                     : _viewModel.GetMultilineConfiguration();
+                if (phg.MultilineParsingConfig == null)
+                {
+                    return ReturnCode.IllegalArgument;
+                }
             }
 
             if (_viewModel.IsHidePreSentryKeySupported)

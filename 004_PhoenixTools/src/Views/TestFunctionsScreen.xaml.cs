@@ -164,7 +164,12 @@ namespace PhoenixTools.Views
                 await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, "Error", "Printer is not paired to a Sentry");
                 return;
             }
-            MPrinter.ClearPairingCode();
+            var code = MPrinter.ClearPairingCode();
+            if (code != ReturnCode.Success)
+            {
+                await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative, "Error", "Failed to unlink printer: {0}", code);
+                return;
+            }
             await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative,"Succes", "Printer has been unlinked!");
         }
 

@@ -183,4 +183,28 @@ public class PhoenixToolsJobTests
         Assert.Equal(ReturnCode.OK, printer.CalibratePaperLowSensor());
         Assert.Equal(ReturnCode.OK, await printer.GetPrinterCalibratedAsync());
     }
+
+    [Fact]
+    public void LogoEditor_LoadOfAFileThatIsNoImage_LeavesTheLastLogoUnwritten()
+    {
+        string source = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid():N}.png");
+        File.WriteAllText(source, "not an image");
+        global::PhoenixTools.Properties.Settings.Default.LAST_LOGO_1 = Path.ChangeExtension(source, ".bmp");
+        var viewModel = new LogoEditorViewModel { Index = 1 };
+
+        viewModel.LoadImage(source);
+
+        Assert.Null(viewModel.Logo);
+        Assert.False(File.Exists(viewModel.LogoPath));
+    }
+
+    [Fact]
+    public void SentryScreen_PreParsingKeywordCleared_GivesNoMultilineOrDupeWordsConfig()
+    {
+        var viewModel = new SentryScreenViewModel { PreParsingKeyword = "PAY", IsPreParsingEnabled = true };
+        viewModel.PreParsingKeyword = string.Empty;
+
+        Assert.Null(viewModel.GetMultilineConfiguration());
+        Assert.Null(viewModel.GetDupeWordsConfig());
+    }
 }
