@@ -72,7 +72,6 @@ namespace ZenvoVo.Dongle.Internal
 
 				// Await the request
 				HttpWebResponse response = (HttpWebResponse)await request.GetResponseAsync();
-				responseCode = response.StatusCode;
 
 				if (response.StatusCode == HttpStatusCode.OK)
 				{
@@ -84,7 +83,6 @@ namespace ZenvoVo.Dongle.Internal
 				if (ex.Response != null)
 				{
 					responseCode = ((HttpWebResponse)ex.Response).StatusCode;
-					ex.Response.Close();
 				}
 			}
 			catch (Exception ex)
