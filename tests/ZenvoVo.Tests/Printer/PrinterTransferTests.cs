@@ -92,18 +92,7 @@ public class PrinterTransferTests
     public async Task WritePinFile_StandInVerifiesTheThousandPacketsAndCountsThePins()
     {
         var device = _fx.Device(model: (byte)PhoenixModels.Pin);
-        // 10000 records of 12 decimal digits, 6 zero verify bytes after the first six, obfuscated
-        var plain = new List<byte>();
-        for (int r = 0; r < 10000; r++)
-        {
-            plain.AddRange(Enumerable.Range(0, 12).Select(j => (byte)((r * 7 + j) % 10)));
-            if (r < 6)
-            {
-                plain.Add(0);
-            }
-        }
-
-        string path = TempFile("pins.bin", plain.Select(p => (byte)((byte)~(byte)(p + 210) - 23)).ToArray());
+        string path = PinFile();
         using var printer = new PhoenixPrinter(_fx.Port, 19200);
 
         Assert.Equal(ReturnCode.OK, await printer.WritePINFileAsync(path, null));
@@ -188,7 +177,7 @@ public class PrinterTransferTests
         var plain = new List<byte>();
         for (int r = 0; r < 10000; r++)
         {
-            plain.AddRange(Enumerable.Range(0, 12).Select(j => (byte)((r * 3 + j) % 10)));
+            plain.AddRange(Enumerable.Range(0, 12).Select(j => (byte)((r * 7 + j) % 10)));
             if (r < 6)
             {
                 plain.Add(0);
