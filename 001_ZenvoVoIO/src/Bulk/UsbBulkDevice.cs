@@ -349,8 +349,8 @@ namespace ZenvoVo.IO.Bulk
 		private int OpenCnt
 		{
 			// The count lives in the manager and is indexed by DeviceId.
-			get => UsbBulkManager.GetDeviceCount(DeviceId);
-			set => UsbBulkManager.SetDeviceCount(DeviceId, value);
+			get => UsbBulkManager.GetOpenCount(DeviceId);
+			set => UsbBulkManager.SetOpenCount(DeviceId, value);
 		}
 
 		public event EventHandler OnRemove
@@ -425,9 +425,9 @@ namespace ZenvoVo.IO.Bulk
 		public void Open(int id)
 		{
 			// Ids of 256 and above are rejected before DeviceId changes.
-			if (id >= 256)
+			if (id >= MaxNumDevices)
 			{
-				throw new PTIException(string.Format("Id is out of range Allowed id are 0 - {0}", 255),
+				throw new PTIException(string.Format("Id is out of range Allowed id are 0 - {0}", MaxNumDevices - 1),
 					new IndexOutOfRangeException());
 			}
 

@@ -24,28 +24,28 @@ namespace ZenvoVo.IO.Bulk
         /// </summary>
         private static readonly NativeMethods.UsbBulkNotificationFunc Notifier = _OnDevNotification;
 
-        private struct UsbIdList
+        private struct UsbId
         {
             // ReSharper disable once NotAccessedField.Local
             private ushort _vendorId;
             // ReSharper disable once NotAccessedField.Local
             private ushort _productId;
 
-            public UsbIdList(ushort vendorId, ushort productId)
+            public UsbId(ushort vendorId, ushort productId)
             {
                 _vendorId = vendorId;
                 _productId = productId;
             }
         }
 
-        private struct DeviceInstances
+        private struct DeviceInstance
         {
             // ReSharper disable once NotAccessedField.Local
             public readonly int DeviceIndex;
             // ReSharper disable once NotAccessedField.Local
             public readonly UsbBulkDevice DevInstance;
 
-            public DeviceInstances(int deviceIndex, UsbBulkDevice devInstance)
+            public DeviceInstance(int deviceIndex, UsbBulkDevice devInstance)
             {
                 DeviceIndex = deviceIndex;
                 DevInstance = devInstance;
@@ -60,8 +60,8 @@ namespace ZenvoVo.IO.Bulk
         {
             public bool[] DeviceIdPresent;
             public int[] OpenCnt;
-            public List<UsbIdList> AllowedDeviceList;
-            public List<DeviceInstances> ObjInstances;
+            public List<UsbId> AllowedDeviceList;
+            public List<DeviceInstance> ObjInstances;
         }
 
         private static UsbBulkDeviceInstance s_globalInst;
@@ -136,19 +136,16 @@ namespace ZenvoVo.IO.Bulk
             }
             //Send notification to listening methods
             var args = new UsbBulkDeviceEventArgs((int)deviceIndex, eventOccurred);
-            // Copying to a local means an unsubscribe between the null check and the call cannot
-            // make Invoke run on null.
-            var temp = OnDeviceNotification;
-            temp?.Invoke(null, args);
+            OnDeviceNotification?.Invoke(null, args);
 
 
             // The global event fires for every notification, but per-instance OnRemove handlers
             // fire only on removal.
             if(eventOccurred != UsbBulkDeviceEvent.Removed)
                 return;
-            // Handle device removed event for DeviceInstances (devices Managed by UsbBulkManager)
+            // Handle device removed event for DeviceInstance (devices Managed by UsbBulkManager)
             // The list is changed by callers on other threads, so it is read under the global lock.
-            List<DeviceInstances> instances;
+            List<DeviceInstance> instances;
             lock (GlobalLockObject)
             {
                 instances = s_globalInst.ObjInstances.FindAll(d => d.DeviceIndex == deviceIndex);
@@ -171,11 +168,11 @@ namespace ZenvoVo.IO.Bulk
 
         public static void RemoveInstance(int deviceId, UsbBulkDevice usbBulkDevice)
         {
-            // DeviceInstances uses default struct equality, so Remove deletes the first entry with
+            // DeviceInstance uses default struct equality, so Remove deletes the first entry with
             // the same index and instance.
             lock (GlobalLockObject)
             {
-                s_globalInst.ObjInstances.Remove(new DeviceInstances(deviceId, usbBulkDevice));
+                s_globalInst.ObjInstances.Remove(new DeviceInstance(deviceId, usbBulkDevice));
             }
         }
 
@@ -185,7 +182,7 @@ namespace ZenvoVo.IO.Bulk
             // removes one entry.
             lock (GlobalLockObject)
             {
-                s_globalInst.ObjInstances.Add(new DeviceInstances(deviceId, usbBulkDevice));
+                s_globalInst.ObjInstances.Add(new DeviceInstance(deviceId, usbBulkDevice));
             }
         }
 
@@ -216,14 +213,12 @@ namespace ZenvoVo.IO.Bulk
         /// <summary>
         /// The index is the device id and is not checked here.
         /// </summary>
-        internal static int GetDeviceCount(int index) => s_globalInst.OpenCnt[index];
+        internal static int GetOpenCount(int index) => s_globalInst.OpenCnt[index];
 
-        internal static void SetDeviceCount(int index, int count) => s_globalInst.OpenCnt[index] = count;
+        internal static void SetOpenCount(int index, int count) => s_globalInst.OpenCnt[index] = count;
 
         private void Initialize()
         {
-            var f = _GetCallBack();
-
             const int maxSize = 256;
             var driverDate = new StringBuilder(maxSize);
             
@@ -232,8 +227,8 @@ namespace ZenvoVo.IO.Bulk
             {
                 DeviceIdPresent = new bool[UsbBulkDevice.MaxNumDevices],
                 OpenCnt = new int[UsbBulkDevice.MaxNumDevices],
-                AllowedDeviceList = new List<UsbIdList>(),
-                ObjInstances = new List<DeviceInstances>()
+                AllowedDeviceList = new List<UsbId>(),
+                ObjInstances = new List<DeviceInstance>()
             };
 
             //set to 0
@@ -246,7 +241,7 @@ namespace ZenvoVo.IO.Bulk
 
             // The driver is initialized only after the arrays exist, because its notifications
             // write into DeviceIdPresent.
-            NativeMethods.Init(f, IntPtr.Zero);
+            NativeMethods.Init(_GetCallBack(), IntPtr.Zero);
 
             // A 0 return from the driver leaves DriverCompileDate null.
             DriverCompileDate = NativeMethods.GetDriverCompileDate(driverDate, (uint)driverDate.Capacity) == 0 ? null : driverDate.ToString();
@@ -282,18 +277,17 @@ namespace ZenvoVo.IO.Bulk
         public void AddAllowedDeviceItem(int vendorId, int productId)
         {
             // The vendor and product ids are truncated to 16 bits.
-            var id = new UsbIdList((ushort)vendorId, (ushort)productId);
-            s_globalInst.AllowedDeviceList.Add(id);
+            s_globalInst.AllowedDeviceList.Add(new UsbId((ushort)vendorId, (ushort)productId));
             NativeMethods.AddAllowedDeviceItem((ushort)vendorId, (ushort)productId);
             WinApiCalls.GetLastError();
         }
 
         public void RemoveAllowedDeviceItem(int vendorId, int productId)
         {
-            var id = new UsbIdList((ushort)vendorId, (ushort)productId);
+            var id = new UsbId((ushort)vendorId, (ushort)productId);
 
 
-            // UsbIdList uses default struct equality, so the match is by vendor and product id.
+            // UsbId uses default struct equality, so the match is by vendor and product id.
             // The driver call below runs whether or not the pair was in the list.
             if (s_globalInst.AllowedDeviceList.Contains(id))
             {

@@ -10,7 +10,7 @@ namespace ZenvoVo.IO.File;
 /// </summary>
 public interface IWriter
 {
-    /// <inheritdoc cref="IVisualizer{T}"/>
+    /// <inheritdoc cref="IPacketFormatter{T}"/>
     IPacketFormatter<IPacket> Visualizer { get; }
 
     /// <summary>

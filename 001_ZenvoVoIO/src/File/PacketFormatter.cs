@@ -23,14 +23,13 @@ namespace ZenvoVo.IO.File
 		/// using ASCII representation format bytes.
 		/// </summary>
 		/// <param name="packet"></param>
-		/// <param name="delimeter"></param>
+		/// <param name="delimiter"></param>
 		/// <returns></returns>
 		/// <exception cref="ArgumentOutOfRangeException"></exception>
-		public virtual byte[] Format(IPacket packet, string delimeter)
+		public virtual byte[] Format(IPacket packet, string delimiter)
 		{
 			// A packet goes through the same conversion as the byte[] overload.
-			var bytes = packet.GetBytes();
-			return Format(bytes, delimeter);
+			return Format(packet.GetBytes(), delimiter);
 		}
 
 		/// <summary>
@@ -39,9 +38,9 @@ namespace ZenvoVo.IO.File
 		/// using ASCII representation format bytes.
 		/// </summary>
 		/// <param name="bytes"></param>
-		/// <param name="delimeter"></param>
+		/// <param name="delimiter"></param>
 		/// <returns></returns>
-		public virtual byte[] Format(byte[] bytes, string delimeter)
+		public virtual byte[] Format(byte[] bytes, string delimiter)
 		{
 			switch (ConversionType)
 			{
@@ -51,16 +50,16 @@ namespace ZenvoVo.IO.File
 				// FormattedDecimalString is produced by ByteArrayToBCDString, while Dec uses
 				// ByteArrayToDecString.
 				case ByteConversionTypes.FormattedDecimalString:
-					return bytes.ByteArrayToBCDString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+					return bytes.ByteArrayToBCDString(delimiter).ToByteArray(ByteConversionTypes.ASCII);
 				case ByteConversionTypes.Dec:
-					return bytes.ByteArrayToDecString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+					return bytes.ByteArrayToDecString(delimiter).ToByteArray(ByteConversionTypes.ASCII);
 				case ByteConversionTypes.Hex:
-					return bytes.ByteArrayToHexString(delimeter).ToByteArray(ByteConversionTypes.ASCII);
+					return bytes.ByteArrayToHexString(delimiter).ToByteArray(ByteConversionTypes.ASCII);
 				// Both spellings of the ASCII member share one branch. A byte above 0x7F has no ASCII
 				// character, so it is written as \xXX with its hex code.
 				case ByteConversionTypes.Ascii:
 				case ByteConversionTypes.ASCII:
-					return string.Join(delimeter, bytes.Select(b => b < 0x80 ? ((char) b).ToString() : $"\\x{b:X2}"))
+					return string.Join(delimiter, bytes.Select(b => b < 0x80 ? ((char) b).ToString() : $"\\x{b:X2}"))
 						.ToByteArray(ByteConversionTypes.ASCII);
 				// Any other ConversionType value throws instead of passing the bytes through.
 				default:

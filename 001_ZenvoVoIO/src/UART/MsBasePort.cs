@@ -157,13 +157,11 @@ namespace ZenvoVo.IO.UART
             {
                 Thread.Sleep(ReadDelay);
             }
-            var read_start = DateTime.Now;
+            var readStart = DateTime.Now;
             while (BytesAvailable == 0)
             {
                 Thread.SpinWait(1);
-                var read_now = DateTime.Now;
-                var delta = read_now - read_start;
-                if (delta > ReadTimeout && ReadTimeout != Timeout.InfiniteTimeSpan)
+                if (DateTime.Now - readStart > ReadTimeout && ReadTimeout != Timeout.InfiniteTimeSpan)
                 {
                     break;
                 }

@@ -9,9 +9,9 @@ public interface IPacketFormatter<T>
     /// <summary>Gets or sets the conversion applied.</summary>
     ByteConversionTypes ConversionType { get; set; }
 
-    /// <summary>Formats the bytes of <paramref name="packet"/>, joined by <paramref name="delimeter"/>.</summary>
-    byte[] Format(T packet, string delimeter);
+    /// <summary>Formats the bytes of <paramref name="packet"/>, joined by <paramref name="delimiter"/>.</summary>
+    byte[] Format(T packet, string delimiter);
 
-    /// <summary>Formats <paramref name="bytes"/>, joined by <paramref name="delimeter"/>.</summary>
-    byte[] Format(byte[] bytes, string delimeter);
+    /// <summary>Formats <paramref name="bytes"/>, joined by <paramref name="delimiter"/>.</summary>
+    byte[] Format(byte[] bytes, string delimiter);
 }

@@ -495,11 +495,11 @@ namespace ZenvoVo.IO.Bulk.Internal {
 			return (int)_GetMode_86(hDevice);
 		}
 
-		internal static int SetMode(int hDevice, UInt32 writeMode) {
+		internal static int SetMode(int hDevice, UInt32 mode) {
 			if (Environment.Is64BitProcess) {
-				return (int)_SetMode_64(hDevice, writeMode);
+				return (int)_SetMode_64(hDevice, mode);
 			}
-			return (int)_SetMode_86(hDevice, writeMode);
+			return (int)_SetMode_86(hDevice, mode);
 		}
 
 		internal static int ResetINPipe(int hDevice) {
