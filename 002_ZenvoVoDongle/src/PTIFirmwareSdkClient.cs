@@ -108,7 +108,7 @@ namespace ZenvoVo.Dongle
             }
 
             // Compute the checksum
-            uint computedCsum = Core.Utilities.Crc32.ComputeChecksum(data);
+            uint computedCsum = Crc32.ComputeChecksum(data);
             Log.InfoFormat("Download file with checksum: 0x{0:X8}", computedCsum);
 
             // Prevent hash mismatch

@@ -46,7 +46,7 @@ namespace ZenvoVo.Dongle.Internal
 		{
 			using (ManagedWebResponse response = await GetResultStream())
 			{
-				return response.ReadBytesAsync();
+				return response.ReadBytes();
 			}
 		}
 

@@ -59,7 +59,7 @@ namespace ZenvoVo.Dongle.Internal
 		/// Reads the response as raw bytes
 		/// </summary>
 		/// <returns>The response bytes, or an empty byte array if none found</returns>
-		public byte[] ReadBytesAsync()
+		public byte[] ReadBytes()
 		{
 			using (BinaryReader reader = GetBinaryReader())
 			using (MemoryStream content = new MemoryStream())
