@@ -22,8 +22,7 @@ namespace ZenvoVo.Phoenix
 
         public static async Task<string> FindDeviceAsync(DeviceTypes deviceType, IProgressMonitor reporter, string lastPort = "", Action<IOErrorEventArgs> onError = null)
         {
-            string result = await Task.Factory.StartNew(() => FindDevice(deviceType, reporter, lastPort, onError)).ConfigureAwait(false);
-            return result;
+            return await Task.Factory.StartNew(() => FindDevice(deviceType, reporter, lastPort, onError)).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -82,9 +81,9 @@ namespace ZenvoVo.Phoenix
             catch (AggregateException ex)
             {
                 reporter.ReportMessage("One or more exceptions occurred: ");
-                foreach (Exception ex_ in ex.Flatten().InnerExceptions)
+                foreach (Exception inner in ex.Flatten().InnerExceptions)
                 {
-                    reporter.ReportMessage("   {0}", ex_.Message);
+                    reporter.ReportMessage("   {0}", inner.Message);
                 }
             }
 
@@ -148,9 +147,9 @@ namespace ZenvoVo.Phoenix
             catch (AggregateException ex)
             {
                 reporter.ReportMessage("One or more exceptions occurred: ");
-                foreach (Exception ex_ in ex.Flatten().InnerExceptions)
+                foreach (Exception inner in ex.Flatten().InnerExceptions)
                 {
-                    reporter.ReportMessage("   {0}", ex_.Message);
+                    reporter.ReportMessage("   {0}", inner.Message);
                 }
             }
 

@@ -113,7 +113,7 @@ namespace ZenvoVo.Phoenix
         {
             // When no model has been read yet, Bootloader is assumed so the flasher has a model to
             // target.
-            if (LastQuerySummary.Model == default(PhoenixModels))
+            if (LastQuerySummary.Model == PhoenixModels.Unknown)
             {
                 LastQuerySummary.Model = PhoenixModels.Bootloader;
             }

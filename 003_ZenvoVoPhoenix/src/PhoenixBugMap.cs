@@ -328,10 +328,8 @@ namespace ZenvoVo.Phoenix
 
             // The null test on the table is defensive; a static readonly field set in its
             // initializer is non-null once the class is initialised.
-            var fort = RTCFixLevel != null
-                       && RTCFixLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-
-            return fort;
+            return RTCFixLevel != null
+                   && RTCFixLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         public static bool SupportSerialNumberGetSet(Revlev revlev)
@@ -345,8 +343,7 @@ namespace ZenvoVo.Phoenix
 
             // Where/Select/Any over the dictionary is equivalent to a key lookup followed by a
             // revision compare, since a key appears at most once.
-            var fort = SnGetSetLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-            return fort;
+            return SnGetSetLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         public static bool SupportDoubleHeightGetSet(Revlev revlev)
@@ -358,8 +355,7 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = GlobalDoubleHeightLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-            return fort;
+            return GlobalDoubleHeightLevel.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -378,10 +374,9 @@ namespace ZenvoVo.Phoenix
             var spc = GetSpecial(revlev);
 
             // False when the variant has no entry, true when revlev is at or above the entry.
-            var fort = BurnInMonitoringSupport.Where(x => x.Key == spc)
-                                              .Select(x => x.Value)
-                                              .Any(x => x <= revlev);
-            return fort;
+            return BurnInMonitoringSupport.Where(x => x.Key == spc)
+                                          .Select(x => x.Value)
+                                          .Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -399,10 +394,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = WhitespaceTruncationSupport.Where(x => x.Key == spc)
-                                                  .Select(x => x.Value)
-                                                  .Any(x => x <= revlev);
-            return fort;
+            return WhitespaceTruncationSupport.Where(x => x.Key == spc)
+                                              .Select(x => x.Value)
+                                              .Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -412,7 +406,7 @@ namespace ZenvoVo.Phoenix
         /// </summary>
         /// <param name="revlev"></param>
         /// <returns></returns>
-        public static bool SupportsIncrementalPayload(Revlev revlev)
+        public static bool SupportsIncrementalPayout(Revlev revlev)
         {
             if (revlev is null)
             {
@@ -422,13 +416,12 @@ namespace ZenvoVo.Phoenix
             var spc = GetSpecial(revlev);
 
             // Only U31 has an entry, so every other variant reports false.
-            var fort = IncrementalPayoutSupport.Where(x => x.Key == spc)
-                                               .Select(x => x.Value)
-                                               .Any(x => x <= revlev);
-            return fort;
+            return IncrementalPayoutSupport.Where(x => x.Key == spc)
+                                           .Select(x => x.Value)
+                                           .Any(x => x <= revlev);
         }
 
-        public static bool SupportstSentryPayoutConfigParsing(Revlev revlev)
+        public static bool SupportsSentryPayoutConfigParsing(Revlev revlev)
         {
             if (revlev is null)
             {
@@ -437,10 +430,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = SentryPayoutConfigParsingSupport.Where(x => x.Key == spc)
-                                                       .Select(x => x.Value)
-                                                       .Any(x => x <= revlev);
-            return fort;
+            return SentryPayoutConfigParsingSupport.Where(x => x.Key == spc)
+                                                   .Select(x => x.Value)
+                                                   .Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -461,10 +453,9 @@ namespace ZenvoVo.Phoenix
 
             // Gate before writing the calibration number; the summary above records that an
             // unsupported device returns a verification error.
-            var fort = SetCalibrationNumberSupport.Where(x => x.Key == spc)
-                                                  .Select(x => x.Value)
-                                                  .Any(x => x <= revlev);
-            return fort;
+            return SetCalibrationNumberSupport.Where(x => x.Key == spc)
+                                              .Select(x => x.Value)
+                                              .Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -481,10 +472,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = BluebirdModeSupport.Where(x => x.Key == spc)
-                                          .Select(x => x.Value)
-                                          .Any(x => x <= revlev);
-            return fort;
+            return BluebirdModeSupport.Where(x => x.Key == spc)
+                                      .Select(x => x.Value)
+                                      .Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -502,8 +492,7 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = ShiftModeSupport.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-            return fort;
+            return ShiftModeSupport.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -520,8 +509,7 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = SentryDigitsSupport.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-            return fort;
+            return SentryDigitsSupport.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         public static bool SupportsDipSwitchOverride(Revlev revlev)
@@ -533,10 +521,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = DipSwitchOverrideSupport.Where(x => x.Key == spc)
-                                               .Select(x => x.Value)
-                                               .Any(x => x <= revlev);
-            return fort;
+            return DipSwitchOverrideSupport.Where(x => x.Key == spc)
+                                           .Select(x => x.Value)
+                                           .Any(x => x <= revlev);
         }
 
         public static bool SupportsTwentyFourHourClock(Revlev revlev)
@@ -548,10 +535,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = TwentyFourHourClockSupport.Where(x => x.Key == spc)
-                                                 .Select(x => x.Value)
-                                                 .Any(x => x <= revlev);
-            return fort;
+            return TwentyFourHourClockSupport.Where(x => x.Key == spc)
+                                             .Select(x => x.Value)
+                                             .Any(x => x <= revlev);
         }
 
         public static bool SupportsSentryConfig2(Revlev revlev)
@@ -563,10 +549,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = SentryConfig2Support.Where(x => x.Key == spc)
-                                           .Select(x => x.Value)
-                                           .Any(x => x <= revlev);
-            return fort;
+            return SentryConfig2Support.Where(x => x.Key == spc)
+                                       .Select(x => x.Value)
+                                       .Any(x => x <= revlev);
         }
 
         public static bool SupportsSentryDupesConfig2(Revlev revlev)
@@ -580,10 +565,9 @@ namespace ZenvoVo.Phoenix
 
             // SEN2 is the only variant listed, so U33 and U34 report false here even though they
             // support SentryConfig2.
-            var fort = SentryConfig2DupesSupport.Where(x => x.Key == spc)
-                                                .Select(x => x.Value)
-                                                .Any(x => x <= revlev);
-            return fort;
+            return SentryConfig2DupesSupport.Where(x => x.Key == spc)
+                                            .Select(x => x.Value)
+                                            .Any(x => x <= revlev);
         }
 
         public static bool SupportsBanillaPreSentryKeyword(Revlev revlev)
@@ -595,10 +579,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = BanillaPreSentryKeywordSupport.Where(x => x.Key == spc)
-                                                     .Select(x => x.Value)
-                                                     .Any(x => x <= revlev);
-            return fort;
+            return BanillaPreSentryKeywordSupport.Where(x => x.Key == spc)
+                                                 .Select(x => x.Value)
+                                                 .Any(x => x <= revlev);
         }
 
         public static bool SupportsMinuteResolutionTimestamp(Revlev revlev)
@@ -611,10 +594,9 @@ namespace ZenvoVo.Phoenix
             var spc = GetSpecial(revlev);
 
             // U33 has no entry here although it appears in most of the neighbouring Sentry tables.
-            var fort = MinuteResolutionTimestampSupport.Where(x => x.Key == spc)
-                                                       .Select(x => x.Value)
-                                                       .Any(x => x <= revlev);
-            return fort;
+            return MinuteResolutionTimestampSupport.Where(x => x.Key == spc)
+                                                   .Select(x => x.Value)
+                                                   .Any(x => x <= revlev);
         }
 
         public static bool SupportsReadingEscPosOptions(Revlev revlev)
@@ -626,10 +608,9 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = ReadEscPosOptionsSupport.Where(x => x.Key == spc)
-                                               .Select(x => x.Value)
-                                               .Any(x => x <= revlev);
-            return fort;
+            return ReadEscPosOptionsSupport.Where(x => x.Key == spc)
+                                           .Select(x => x.Value)
+                                           .Any(x => x <= revlev);
         }
 
         public static bool SupportsBanillaSNLock(Revlev revlev)
@@ -641,8 +622,7 @@ namespace ZenvoVo.Phoenix
 
             var spc = GetSpecial(revlev);
 
-            var fort = BanillaSNLock.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-            return fort;
+            return BanillaSNLock.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
         }
 
         /// <summary>
@@ -659,8 +639,7 @@ namespace ZenvoVo.Phoenix
 
             // U34 alone is checked against its own minimum in CalCheck.
             if(spc == Specials.U34) {
-                var fort = CalCheck.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
-                return fort;
+                return CalCheck.Where(x => x.Key == spc).Select(x => x.Value).Any(x => x <= revlev);
             }
 
             // Every variant other than U34 uses a flat threshold here, ignoring the CalCheck
@@ -676,8 +655,8 @@ namespace ZenvoVo.Phoenix
         {
             // Throws NullReferenceException on a null revlev; the public checks guard null before
             // calling this, but direct callers must do so themselves.
-            var sarr = revlev.ToString()
-                             .ToLower();
+            var revisionText = revlev.ToString()
+                                     .ToLower();
 
             var specials
                 = Enum.GetValues(typeof(Specials))
@@ -685,19 +664,19 @@ namespace ZenvoVo.Phoenix
 
             // Matching is a case-insensitive substring test against the revision's text, so a
             // short enum name can match inside a longer one and several names may match at once.
-            var sls = specials.Where(e => sarr.Contains(e.GetEnumName()
-                                                         .ToLower()))
-                               .ToList();
+            var matches = specials.Where(e => revisionText.Contains(e.GetEnumName()
+                                                                     .ToLower()))
+                                  .ToList();
 
             // With no match, FirstOrDefault gives default(Specials), the member whose value is
             // zero, so an unrecognised revision falls into that variant's tables rather than
             // failing.
-            var f = sls.FirstOrDefault();
+            var first = matches.FirstOrDefault();
 
             // When more than one name matches, SEN2 yields to the last match in enum declaration
             // order; any other first match wins. Reordering the Specials enum changes which
             // variant is picked.
-            return f != Specials.SEN2 ? f : sls.Last();
+            return first != Specials.SEN2 ? first : matches.Last();
         }
     }
 }

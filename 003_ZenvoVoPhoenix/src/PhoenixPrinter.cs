@@ -250,10 +250,10 @@ namespace ZenvoVo.Phoenix
             Task.Factory.StartNew(() => SetIncrementPayoutLimit(limit));
 
         /// <summary>
-        /// Gets the incremental payload limit.
+        /// Gets the incremental payout limit.
         /// </summary>
-        /// <returns>The incremental payload limit.</returns>
-        public Task<int> GetIncrementalPayloadLimitAsync() => Task.Factory.StartNew(GetIncrementalPayloadLimit);
+        /// <returns>The incremental payout limit.</returns>
+        public Task<int> GetIncrementalPayoutLimitAsync() => Task.Factory.StartNew(GetIncrementalPayoutLimit);
 
         /// <summary>
         /// Determines whether this instance is bluebird mode enabled.
@@ -296,10 +296,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="enabled">If set to <c>true</c> enabled.</param>
         public async Task<ReturnCode> SetTwentyFourHourClockAsync(bool enabled)
         {
-            // The awaited result is returned unchanged, so this behaves like the expression-bodied
-            // wrappers above.
-            var c = await Task.Factory.StartNew(() => SetTwentyFourHourClock(enabled));
-            return c;
+            return await Task.Factory.StartNew(() => SetTwentyFourHourClock(enabled));
         }
 
         /// <summary>
@@ -323,8 +320,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="enabled">If set to <c>true</c> enabled.</param>
         public async Task<ReturnCode> SetQuadavikPreKeywordEnabledAsync(bool enabled)
         {
-            var c = await Task.Factory.StartNew(() => SetQuadavikPreSentryKeywordEnabled(enabled));
-            return c;
+            return await Task.Factory.StartNew(() => SetQuadavikPreSentryKeywordEnabled(enabled));
         }
 
         /// <summary>
@@ -341,8 +337,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="enable">If set to <c>true</c> enable.</param>
         public async Task<ReturnCode> SetMinuteResolutionTimestampEnabledAsync(bool enable)
         {
-            var c = await Task.Factory.StartNew(() => SetMinuteResolutionTimestampEnabled(enable));
-            return c;
+            return await Task.Factory.StartNew(() => SetMinuteResolutionTimestampEnabled(enable));
         }
 
         /// <summary>
@@ -351,8 +346,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The autocut is enabled.</returns>
         public async Task<ReturnCode> GetAutocutIsEnabledAsync()
         {
-            var b = await Task.Factory.StartNew(GetAutoCutIsEnabled);
-            return b;
+            return await Task.Factory.StartNew(GetAutoCutIsEnabled);
         }
 
         /// <summary>
@@ -361,8 +355,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The line feed honored.</returns>
         public async Task<ReturnCode> GetLineFeedHonoredAsync()
         {
-            var b = await Task.Factory.StartNew(GetLinefeedHonored);
-            return b;
+            return await Task.Factory.StartNew(GetLinefeedHonored);
         }
 
         /// <summary>
@@ -371,8 +364,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The carriage return honored.</returns>
         public async Task<ReturnCode> GetCarriageReturnHonoredAsync()
         {
-            var b = await Task.Factory.StartNew(GetCarriageHonored);
-            return b;
+            return await Task.Factory.StartNew(GetCarriageHonored);
         }
 
         /// <summary>
@@ -382,8 +374,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="enabled">If set to <c>true</c> enabled.</param>
         public async Task<ReturnCode> SetQuadavikSNLockedAsync(bool enabled)
         {
-            var c = await Task.Factory.StartNew(() => SetQuadavikSNLockEnabled(enabled));
-            return c;
+            return await Task.Factory.StartNew(() => SetQuadavikSNLockEnabled(enabled));
         }
 
         /// <summary>
@@ -392,8 +383,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The quadavik SN locked.</returns>
         public async Task<ReturnCode> GetQuadavikSNLockedAsync()
         {
-            var b = await Task.Factory.StartNew(GetQuadavikSNLockEnabled);
-            return b;
+            return await Task.Factory.StartNew(GetQuadavikSNLockEnabled);
         }
 
         /// <summary>
@@ -402,8 +392,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The printer calibrated.</returns>
         public async Task<ReturnCode> GetPrinterCalibratedAsync()
         {
-            var b = await Task.Factory.StartNew(GetPrinterCalibrated);
-            return b;
+            return await Task.Factory.StartNew(GetPrinterCalibrated);
         }
 
         #endregion
@@ -631,7 +620,7 @@ namespace ZenvoVo.Phoenix
             // Try to adjust RTC format
             if (response.GetPacketType() == PacketTypes.Broadcast)
             {
-                RTCFormat = dt.Hour < 12 ? RTCFormat.TwelveHour : RTCFormat.TwentyFourHour;
+                RTCFormat = dt.Hour < 12 ? RTCFormat.AM : RTCFormat.PM;
             }
             return TranslatePacketResponse(response);
         }
@@ -801,7 +790,7 @@ namespace ZenvoVo.Phoenix
             }
             
             // Get
-            IPacket response = SendRaw(WorstCaseDelay, (byte)'\x007F', 18);
+            IPacket response = SendRaw(WorstCaseDelay, 0x7F, 18);
             // A one-byte reply is the setting itself, and any non-zero byte means enabled. A reply
             // of any other length is treated as a status packet and translated.
             if(response.Count == 1)
@@ -830,7 +819,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.NotImplemented;
             }
 
-            IPacket response = SendRaw(WorstCaseDelay, (byte)'\x007F', 17, enabled ? (byte)0x01 : (byte)0x00);
+            IPacket response = SendRaw(WorstCaseDelay, 0x7F, 17, enabled ? (byte)0x01 : (byte)0x00);
             return TranslatePacketResponse(response);
         }
 
@@ -843,7 +832,7 @@ namespace ZenvoVo.Phoenix
         {
             // The first option byte is inverted: 1 is sent when autocut is disabled. The line feed
             // and carriage return bytes are sent as given, where 1 means ignore.
-            IPacket response = SendRaw(WorstCaseDelay, (byte)'\x007F', 0x3, 
+            IPacket response = SendRaw(WorstCaseDelay, 0x7F, 0x3, 
                 (byte)(!escPos.IsAutocutEnabled ? 1 : 0), 
                 (byte)(escPos.IgnoreLineFeeds ? 1 : 0), 
                 (byte)(escPos.IgnoreCarriageReturn ? 1 : 0));
@@ -877,7 +866,7 @@ namespace ZenvoVo.Phoenix
                         // Each bitmap must be exactly 384 pixels wide and at most 341 pixels high.
                         // 384x341 passes, 384x342 and 383x100 fail. A failure stops the whole
                         // batch, and bitmaps already written stay written.
-                        if (bitmap.Height > 341 || bitmap.Width != 384)
+                        if (bitmap.Height > 341 || bitmap.Width != BitmapExtensions.LogoWidth)
                         {
                             Log.Error("Specified bitmap does not meet size required [!384,<=341] != [{0},{1}]", bitmap.Width, bitmap.Height);
                             return ReturnCode.InvalidBitmapDimensions;
@@ -899,7 +888,7 @@ namespace ZenvoVo.Phoenix
                         result = flasher.Update();
                         // Any non-zero ReturnCode from the flasher ends the loop, and that code is
                         // returned as the result.
-                        if (result != 0)
+                        if (result != ReturnCode.OK)
                             break;
                         // idx starts at 1 and is incremented once per logo written, so idx == 3
                         // means two logos are done. PIN models stop there, and any further paths
@@ -999,7 +988,7 @@ namespace ZenvoVo.Phoenix
                 case PhoenixModels.Pin:
                 case PhoenixModels.S11Pin:
                 {
-                    IPacket response = SendRaw((byte)'\x007F', (byte)0x07);
+                    IPacket response = SendRaw(0x7F, 0x07);
                     // An unparsable reply becomes Pins.Invalid instead of null, so callers only
                     // need to compare against Invalid.
                     return ParserFactory.Instance.Create<PhonePins.Pins>().Parse(response) ?? PhonePins.Pins.Invalid;
@@ -1026,7 +1015,7 @@ namespace ZenvoVo.Phoenix
                             // The printer stays locked while every PIN belt prints. The finally
                             // block releases the lock whether the reply is a broadcast, something
                             // else, or an exception.
-                            IPacket response = SendRaw((byte)'\x007F', 0x08);
+                            IPacket response = SendRaw(0x7F, 0x08);
                             return response.GetPacketType() == PacketTypes.Broadcast 
                                 ? ReturnCode.OK : ReturnCode.Unknown;
                         }
@@ -1104,7 +1093,7 @@ namespace ZenvoVo.Phoenix
             }
 
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x1A);
 
             //we expect 0x00 if it's disabled, and 0x01 if it is enabled
@@ -1127,7 +1116,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.FeatureNotSupportForVersion;
             }
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x1B);
             p.Add((byte)(enabled ? 0x01 : 0x00));
 
@@ -1149,9 +1138,9 @@ namespace ZenvoVo.Phoenix
                 return 6;
             }
 
-            IPacket response = SendRaw(0x007F, 0x1C);
+            IPacket response = SendRaw(0x7F, 0x1C);
             var parser = ParserFactory.Instance.Create<PacketedByte>();
-            return (int)(parser.Parse(response).Value ?? 0);
+            return parser.Parse(response).Value ?? 0;
         }
 
         /// <summary>
@@ -1168,7 +1157,7 @@ namespace ZenvoVo.Phoenix
             }
 
             // num is cast to a byte, so values above 255 wrap. For example, 260 is sent as 4.
-            IPacket response = SendRaw(0x007F, 0x1D, (byte)num);
+            IPacket response = SendRaw(0x7F, 0x1D, (byte)num);
             return TranslatePacketResponse(response);
         }
 
@@ -1185,7 +1174,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.FeatureNotSupportForVersion;
             }
 
-            IPacket response = SendRaw(0x007F, 0x63, (byte)dipSwitchOverride);
+            IPacket response = SendRaw(0x7F, 0x63, (byte)dipSwitchOverride);
             return TranslatePacketResponse(response);
         }
 
@@ -1293,11 +1282,11 @@ namespace ZenvoVo.Phoenix
 
             // Subcommand 0x10 comes first, then the serial number as ASCII bytes, with no length
             // limit applied here. A null serialNumber reaches ToByteArray unchecked.
-            byte[] c0 = { (byte)'\x0010' };
+            byte[] c0 = { 0x10 };
             byte[] sn = serialNumber.ToByteArray(ByteConversionTypes.Ascii);
             byte[] data = c0.Concat(sn);
 
-            IPacket response = SendRaw(TimeSpan.FromMilliseconds(500), 0x7F, data.ToArray());
+            IPacket response = SendRaw(TimeSpan.FromMilliseconds(500), 0x7F, data);
             return TranslatePacketResponse(response);
         }
 
@@ -1427,7 +1416,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode Ping()
         {
             // A single command byte with no payload is enough for the printer to answer.
-            IPacket response = SerialDevice.SendCommand((byte)'\x00f4');
+            IPacket response = SerialDevice.SendCommand(0xF4);
             return TranslatePacketResponse(response);
         }
 
@@ -1479,7 +1468,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The paired to sentry.</returns>
         public ReturnCode IsPairedToSentry()
         {
-            IPacket response = SendRaw((byte)'\x007F', 0x0C);
+            IPacket response = SendRaw(0x7F, 0x0C);
             // An empty reply counts as not paired, and only a first byte of exactly 0x01 counts as
             // paired.
             if (response.Count < 1)
@@ -1495,7 +1484,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The pairing code.</returns>
         public ReturnCode ClearPairingCode()
         {
-            IPacket response = SendRaw((byte)'\x007F', 0x0D);
+            IPacket response = SendRaw(0x7F, 0x0D);
             // Only a broadcast reply counts as success. Every other reply, including a data reply,
             // maps to Unknown.
             return response.GetPacketType() != PacketTypes.Broadcast ? ReturnCode.Unknown : ReturnCode.OK;
@@ -1526,7 +1515,7 @@ namespace ZenvoVo.Phoenix
                 Log.InfoFormat("Firmware version does not support burn-in monitoring");
                 return ReturnCode.NotImplemented;
             }
-            IPacket response = SendRaw((byte)'\x007F', 19);
+            IPacket response = SendRaw(0x7F, 19);
             // A null or empty reply is reported as Timeout. Otherwise any non-zero first byte
             // means enabled.
             if (null == response || response.Count == 0)
@@ -1548,7 +1537,7 @@ namespace ZenvoVo.Phoenix
                 return 0;
             }
 
-            IPacket response = SendRaw((byte)'\x007F', 20);
+            IPacket response = SendRaw(0x7F, 20);
             var time = ParserFactory.Instance.Create<PacketedInteger>().Parse(response);
             // A missing value reads as 0, which is also what unsupported firmware returns.
             return (int)(time.Value ?? 0);
@@ -1567,7 +1556,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.NotImplemented;
             }
 
-            IPacket response = SendRaw((byte)'\x007F', 21, enabled ? (byte)0x01 : (byte)0x00);
+            IPacket response = SendRaw(0x7F, 21, enabled ? (byte)0x01 : (byte)0x00);
             return response.GetPacketType() != PacketTypes.Broadcast ? ReturnCode.Unknown : ReturnCode.OK;
         }
 
@@ -1580,7 +1569,7 @@ namespace ZenvoVo.Phoenix
             if (!PhoenixBugMap.SupportsWhitespaceTruncation(CheckRevlev()))
                 return ReturnCode.FeatureNotSupportForVersion;
 
-            IPacket response = SendRaw((byte)'\x007F', 22);
+            IPacket response = SendRaw(0x7F, 22);
             var b = ParserFactory.Instance.Create<PacketedByte>().Parse(response);
             var p = b.Value ?? 0;
             return p == 0x01 ? ReturnCode.BooleanTrue : ReturnCode.BooleanFalse;
@@ -1596,7 +1585,7 @@ namespace ZenvoVo.Phoenix
             if (!PhoenixBugMap.SupportsWhitespaceTruncation(CheckRevlev()))
                 return ReturnCode.FeatureNotSupportForVersion;
 
-            IPacket response = SendRaw((byte)'\x007F', 23, enabled ? (byte)0x01 : (byte)0x00);
+            IPacket response = SendRaw(0x7F, 23, enabled ? (byte)0x01 : (byte)0x00);
             return response.GetPacketType() != PacketTypes.Broadcast ? ReturnCode.Unknown : ReturnCode.OK;
         }
 
@@ -1607,7 +1596,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="limit">Limit.</param>
         public ReturnCode SetIncrementPayoutLimit(int limit)
         {
-            if (!PhoenixBugMap.SupportsIncrementalPayload(CheckRevlev()))
+            if (!PhoenixBugMap.SupportsIncrementalPayout(CheckRevlev()))
                 return ReturnCode.FeatureNotSupportForVersion;
 
             byte[] b = { 24 };
@@ -1615,23 +1604,23 @@ namespace ZenvoVo.Phoenix
             // limit is serialized as is, with no range check.
             b = b.Concat(limit.ToBytesBe());
 
-            IPacket response = SendRaw((byte)'\x007F', b);
+            IPacket response = SendRaw(0x7F, b);
             return response.GetPacketType() != PacketTypes.Broadcast ? ReturnCode.Unknown : ReturnCode.OK;
         }
 
         /// <summary>
-        /// Gets the incremental payload limit in cents.
+        /// Gets the incremental payout limit in cents.
         /// </summary>
-        /// <returns>The incremental payload limit.</returns>
-        public int GetIncrementalPayloadLimit()
+        /// <returns>The incremental payout limit.</returns>
+        public int GetIncrementalPayoutLimit()
         {
-            if(!PhoenixBugMap.SupportsIncrementalPayload(CheckRevlev()))
+            if(!PhoenixBugMap.SupportsIncrementalPayout(CheckRevlev()))
             {
-                Log.Warn("This firmware does not support GetIncrementalPayloadLimit");
+                Log.Warn("This firmware does not support GetIncrementalPayoutLimit");
                 return 0;
             }
 
-            IPacket response = SendRaw((byte)'\x007F', 25);
+            IPacket response = SendRaw(0x7F, 25);
             var r = ParserFactory.Instance.Create<PacketedInteger>().Parse(response);
             // The limit is in cents, and 0 means unsupported firmware, no value in the reply, or a
             // limit actually set to zero.
@@ -1645,7 +1634,7 @@ namespace ZenvoVo.Phoenix
         /// <param name="config">Config.</param>
         public ReturnCode SetSentryPayoutConfig(SentryPayoutConfig config)
         {
-            if (!PhoenixBugMap.SupportstSentryPayoutConfigParsing(CheckRevlev()))
+            if (!PhoenixBugMap.SupportsSentryPayoutConfigParsing(CheckRevlev()))
             {
                 Log.Error("Unit does not support sentry payout config parsing, command requires SEN2.0 v1.02 support or higher, command ");
                 return ReturnCode.FeatureNotSupportForVersion;
@@ -1671,7 +1660,7 @@ namespace ZenvoVo.Phoenix
         /// <returns>The sentry payout config.</returns>
         public SentryPayoutConfig GetSentryPayoutConfig()
         {
-            if (!PhoenixBugMap.SupportstSentryPayoutConfigParsing(CheckRevlev()))
+            if (!PhoenixBugMap.SupportsSentryPayoutConfigParsing(CheckRevlev()))
             {
                 Log.Error("Unit does not support sentry payout config parsing, command requires SEN2.0 v1.02 support or higher, command ");
                 return null;
@@ -1869,7 +1858,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.FeatureNotSupportForVersion;
             }
 
-            IPacket response = SendRaw(0x007F, 42);
+            IPacket response = SendRaw(0x7F, 42);
             var b = ParserFactory.Instance.Create<PacketedByte>().Parse(response);
             var p = b.Value ?? 0;
             // Only exactly 0x01 counts as enabled, and a missing value reads as disabled.
@@ -1891,7 +1880,7 @@ namespace ZenvoVo.Phoenix
                 return ReturnCode.FeatureNotSupportForVersion;
             }
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x2B);
 
             p.Add((byte)(enable ? 0x01 : 0x00));
@@ -1907,7 +1896,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode GetAutoCutIsEnabled()
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x2D);
 
             IPacket response = SerialDevice.SendCommand(p);
@@ -1929,7 +1918,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode GetLinefeedHonored()
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x2E);
 
             IPacket response = SerialDevice.SendCommand(p);
@@ -1948,7 +1937,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode GetCarriageHonored()
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x2F);
 
             IPacket response = SerialDevice.SendCommand(p);
@@ -1967,7 +1956,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode GetQuadavikSNLockEnabled()
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x31);
 
             IPacket response = SerialDevice.SendCommand(p);
@@ -1985,7 +1974,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode GetPrinterCalibrated()
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x30);
 
             IPacket response = SerialDevice.SendCommand(p);
@@ -2005,7 +1994,7 @@ namespace ZenvoVo.Phoenix
         public ReturnCode SetQuadavikSNLockEnabled(bool enabled)
         {
             var p = SerialDevice.PacketLanguage;
-            p.Add(0x007F);
+            p.Add(0x7F);
             p.Add(0x32);
 
             p.Add((byte)(enabled ? 0x01 : 0x00));

@@ -14,16 +14,10 @@ namespace ZenvoVo.Phoenix
         /// </summary>
         AM = 0,
 
-        /// <inheritdoc cref="AM"/>
-        TwelveHour = AM,
-
         /// <summary>
         /// Noon or later; the stored hour is 12 less than the time of day.
         /// </summary>
-        PM = 1,
-
-        /// <inheritdoc cref="PM"/>
-        TwentyFourHour = PM
+        PM = 1
     }
 
     /// <summary>

@@ -35,8 +35,7 @@ namespace ZenvoVo.Phoenix
 
                     // firmware revision
                     var firmBytes = br.ReadBytes(25);
-                    // An empty char array makes TrimEnd strip trailing white-space.
-                    string firmString = firmBytes.ByteArrayToASCIIString("").TrimEnd(Array.Empty<char>());
+                    string firmString = firmBytes.ByteArrayToASCIIString("").TrimEnd();
 
                     // Non-numeric version digits make the whole result invalid, even if model and
                     // firmware text decoded.

@@ -32,8 +32,8 @@ namespace ZenvoVo.Phoenix
             }
 
             // first, see if we can parse it as a string
-            bool containsUnprintableBytes = bytes.All(b => b <= 0x1F || b >= 0x7F); // 0 - 31 and 127, DEL (max given 8-bit)
-            if (containsUnprintableBytes)
+            bool allUnprintable = bytes.All(b => b <= 0x1F || b >= 0x7F); // 0 - 31 and 127, DEL (max given 8-bit)
+            if (allUnprintable)
             {
                 string adjustedString = GenerateAdjustedString(bytes);
 

@@ -187,7 +187,7 @@ public class ConfigurationWrapper
 
         
         //Sentry payout config
-        if(!PhoenixBugMap.SupportstSentryPayoutConfigParsing(revision))
+        if(!PhoenixBugMap.SupportsSentryPayoutConfigParsing(revision))
         {
             // Returning here also skips the pre-sentry keyword, minute timestamp and ESC/POS
             // queries, so those fields stay null on such revisions.

@@ -318,8 +318,8 @@ namespace ZenvoVo.Phoenix.Configuration
         protected static char ReadChar(string s, char defaultChar = '$')
         {
             // Parses the text as an int and returns that code as a character. Text that does not
-            // parse gives '$'.
-            var value = ReadInt(s, '$');
+            // parse gives defaultChar.
+            var value = ReadInt(s, defaultChar);
             return (char)value;
         }
 

@@ -73,8 +73,7 @@ namespace ZenvoVo.Phoenix.Flashing
                     using (var sha = SHA256.Create())
                     {
                         var hash = sha.ComputeHash(stream);
-                        var sb = hash;
-                        var results = from c in sb select string.Format("{0:X2}", (int)c);
+                        var results = from c in hash select string.Format("{0:X2}", (int)c);
                         var actual = string.Join(string.Empty, results);
                         // Returns true when the file's hash differs from the stored one, so only
                         // the exact listed file is refused for this revision. The comparison is

@@ -254,9 +254,9 @@ namespace ZenvoVo.Phoenix.Flashing
             }
 
             byte[] dataToSend = packet.GetBytes();
-            byte[] length = new byte[3];
-            Array.Copy(dataToSend, 0x01, length, 0, length.Length);
-            return length.BigEndianToUint();
+            byte[] address = new byte[3];
+            Array.Copy(dataToSend, 0x01, address, 0, address.Length);
+            return address.BigEndianToUint();
         }
     }
 }

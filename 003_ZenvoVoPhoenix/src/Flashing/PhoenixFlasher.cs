@@ -166,7 +166,7 @@ namespace ZenvoVo.Phoenix.Flashing
             Log.Info("Target printer does not have a bootloader. Preparing to apply bootloader...");
             Log.Info("Applying Bootloader Loader Firmware...");
 
-            byte[] resource = Internal.ResourceLoader.GetResource("ZenvoVo.Phoenix.Resources.PHX_Bootloader_Loader_105.firmware");
+            byte[] resource = ResourceLoader.GetResource(ResourceLoader.PhoenixBootloaderLoader);
 
             // A missing or empty embedded resource counts as Incompatible, and no failure is
             // reported to the monitor.

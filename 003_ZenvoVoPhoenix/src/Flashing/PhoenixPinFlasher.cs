@@ -152,16 +152,16 @@ namespace ZenvoVo.Phoenix.Flashing
         {
             var result = SerialDevice.SendCommand(0x7f, 0x04);
 
-            PinFlashRequest flashPrequest = ParserFactory.Instance.Create<PinFlashRequest>().Parse(result);
+            PinFlashRequest flashRequest = ParserFactory.Instance.Create<PinFlashRequest>().Parse(result);
 
-            if (flashPrequest == null || flashPrequest.Approved == false)
+            if (flashRequest == null || flashRequest.Approved == false)
             {
                 Log.Error("Target denied PIN flash request");
                 Monitor.ReportFailure("You cannot load these PINs on this printer");
                 return false;
             }
 
-            Log.InfoFormat("Target accepted flash request: SN# {0}", flashPrequest.SerialNumber);
+            Log.InfoFormat("Target accepted flash request: SN# {0}", flashRequest.SerialNumber);
             return true;
         }
 

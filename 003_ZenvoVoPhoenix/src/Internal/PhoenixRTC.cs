@@ -20,11 +20,7 @@ namespace ZenvoVo.Phoenix.Internal
         {
             get
             {
-                var year = EpochYear;
-                // Rebuilding from the ticks yields the same date, so this always returns the year
-                // of EpochYear.
-                year = new System.DateTime(year.Ticks);
-                return year.Year;
+                return EpochYear.Year;
             }
         }
 

@@ -322,7 +322,7 @@ public partial class ConfigurationLoaderModal : ChildWindow, INotifyPropertyChan
             await _printer.SetNumberOfSentryDigitsAsync(LoadedConfiguration.SentryDigits);
         }
 
-        if (PhoenixBugMap.SupportstSentryPayoutConfigParsing(revision))
+        if (PhoenixBugMap.SupportsSentryPayoutConfigParsing(revision))
         {
             // Unlike its neighbours, this call and the SetSentryConfig2 calls are not awaited.
             _printer.SetSentryPayoutConfig(LoadedConfiguration.SentryPayoutConfiguration);

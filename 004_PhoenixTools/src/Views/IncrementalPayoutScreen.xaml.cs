@@ -69,7 +69,7 @@ namespace PhoenixTools.Views
         public override async Task<ScreenActionResult> Refresh(PhoenixPrinter printer)
         {
             if (printer == null) return ScreenActionResult.NoAction;
-            var result = await printer.GetIncrementalPayloadLimitAsync();
+            var result = await printer.GetIncrementalPayoutLimitAsync();
             Logger.Info("GetPayout result: {0} ({1})", result, printer.LastQuerySummary.Summary);
             // A limit of 0 counts as a failed read. The view model keeps its previous value.
             if (result == 0)

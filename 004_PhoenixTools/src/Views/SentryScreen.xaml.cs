@@ -45,7 +45,7 @@ namespace PhoenixTools.Views
             // The null check must come first; the short-circuit keeps GetRevlevAsync from being
             // called on a null printer. Both the payout read and the write need the same firmware
             // gate.
-            if (printer == null || !PhoenixBugMap.SupportstSentryPayoutConfigParsing(await printer.GetRevlevAsync()))
+            if (printer == null || !PhoenixBugMap.SupportsSentryPayoutConfigParsing(await printer.GetRevlevAsync()))
             {
                 await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative,
                     "Error",
@@ -102,7 +102,7 @@ namespace PhoenixTools.Views
         public override async Task<ScreenActionResult> ApplyOnScreenChanges(PhoenixPrinter printer)
         {
             Log.Debug("Attempting to write Sentry parsing configuration");
-            if (printer == null || !PhoenixBugMap.SupportstSentryPayoutConfigParsing(await printer.GetRevlevAsync()))
+            if (printer == null || !PhoenixBugMap.SupportsSentryPayoutConfigParsing(await printer.GetRevlevAsync()))
             {
                 await _mDialoger.ShowMessageAsync(MahApps.Metro.Controls.Dialogs.MessageDialogStyle.Affirmative,
                     "Error",

@@ -134,7 +134,7 @@ public class PrinterJobTests
 
         Assert.Equal(ReturnCode.OK, await printer.SetIncrementPayoutLimitAsync(123456));
 
-        Assert.Equal(123456, await printer.GetIncrementalPayloadLimitAsync());
+        Assert.Equal(123456, await printer.GetIncrementalPayoutLimitAsync());
     }
 
     [Fact]
