@@ -230,8 +230,8 @@ namespace PhoenixTools
             try
             {
                 // Move legacy logos to new logo directory.
-                var logFileList = Directory.EnumerateFiles(legacyLogoDirectory);
-                foreach (var file in logFileList)
+                var logoFileList = Directory.EnumerateFiles(legacyLogoDirectory);
+                foreach (var file in logoFileList)
                 {
                     var fileName = Path.GetFileName(file);
                     File.Copy(file, Path.Combine(logoDirectory, fileName));

@@ -101,8 +101,7 @@ public class ConfigurationWrapper
         if(PhoenixBugMap.SupportsWhitespaceTruncation(revision))
         {
             var wsOn = await printer.GetWhitespaceTruncationEnabledAsync();
-            var wsOnStr = wsOn == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
-            config.WhiteSpaceTruncation = wsOnStr;
+            config.WhiteSpaceTruncation = wsOn == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
         }
         else
         {
@@ -113,8 +112,7 @@ public class ConfigurationWrapper
         if(PhoenixBugMap.SupportDoubleHeightGetSet(revision))
         {
             var dblHt = await printer.GetGlobalDoubleHeightEnabledAsync();
-            var dblHtStr = dblHt == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
-            config.DoubleHeightEnabled = dblHtStr;
+            config.DoubleHeightEnabled = dblHt == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
         }
         else
         {
@@ -125,8 +123,7 @@ public class ConfigurationWrapper
         if(PhoenixBugMap.SupportsBluebirdMode(revision))
         {
             var bb = await printer.BluebirdModeEnabledAsync();
-            var bbStr = bb == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
-            config.BluebirdMode = bbStr;
+            config.BluebirdMode = bb == ZenvoVo.Core.ReturnCode.Enabled ? "Enabled" : "Disabled";
         }
         else
         {

@@ -35,7 +35,7 @@ namespace PhoenixTools
             // here, so format errors only surface when a parent exists.
             if (Parent == null)
             {
-                return await Task.FromResult(MessageDialogResult.Affirmative);
+                return MessageDialogResult.Affirmative;
             }
             return await DialogManager.ShowMessageAsync(Parent, title, string.Format(fmt, args), style, Settings);
         }
@@ -49,7 +49,7 @@ namespace PhoenixTools
             // Without a parent the result is an empty string rather than null.
             if (Parent == null)
             {
-                return await Task.FromResult(string.Empty);
+                return string.Empty;
             }
             return await DialogManager.ShowInputAsync(Parent, title, string.Format(fmt, args), Settings);
         }

@@ -58,7 +58,7 @@ namespace PhoenixTools
 
             DiscoveryAgent = new ExclusiveDiscovery();
             DiscoveryAgent.OnProcessCompleted += Discovery_OnProcessCompleted;
-            DiscoveryAgent.OnSerialErrorEvent += _mDiscovery_OnSerialErrorEvent;
+            DiscoveryAgent.OnSerialErrorEvent += DiscoveryAgent_OnSerialErrorEvent;
 
             // Only Major.Minor.Build is shown, for example "PhoenixTools 2.5.31". The revision is
             // left out.
@@ -261,7 +261,7 @@ namespace PhoenixTools
 
         }
 
-        private void _mDiscovery_OnSerialErrorEvent(object sender, IOErrorEventArgs e)
+        private void DiscoveryAgent_OnSerialErrorEvent(object sender, IOErrorEventArgs e)
         {
             // Serial errors are only collected here. DisplaySerialErrors shows them together after
             // the next discovery completes.
@@ -451,11 +451,11 @@ namespace PhoenixTools
 
             var config = PHG.Load(dlg.FileName);
 
-            var configurationLoaderModel = new ConfigurationLoaderModal(printer, config);
-            var code = await configurationLoaderModel.Init();
+            var configurationLoaderModal = new ConfigurationLoaderModal(printer, config);
+            var code = await configurationLoaderModal.Init();
             // This is attached before the modal is shown, so when it closes the layout editor
             // reloads the same file to reflect the loaded configuration.
-            configurationLoaderModel.Closing += (o, args) =>
+            configurationLoaderModal.Closing += (o, args) =>
             {
                 //Update any controls affected by the loaded configuration
                 var gamingTab = ControlScreens.OfType<LayoutEditorScreen>().FirstOrDefault();
@@ -467,7 +467,7 @@ namespace PhoenixTools
 
             if (code == ReturnCode.OK)
             {
-                await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), configurationLoaderModel);
+                await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), configurationLoaderModal);
             }
             else
             {
@@ -705,8 +705,7 @@ namespace PhoenixTools
             var model = firmwareInformation.Model;
             var revlev = firmwareInformation.RevLev;
             var lowercaseRevlevString = revlev.ToString().ToLower();
-            var specials = Enum.GetValues(typeof(Specials)).Cast<Specials>()
-                .Select(a => a).ToArray();
+            var specials = Enum.GetValues(typeof(Specials)).Cast<Specials>().ToArray();
             // The lowercased RevLev text is matched by substring against each Specials name, in
             // declaration order. When one name is contained in another, the first one declared
             // wins. With no match, FirstOrDefault gives default(Specials).
@@ -762,7 +761,7 @@ namespace PhoenixTools
                 // PrepareForAction returns null when no printer is connected, and the screen
                 // action is still called with that null printer.
                 var printer = PrepareForAction(fnName);
-                var result = await fn(printer);
+                await fn(printer);
             }
             finally
             {

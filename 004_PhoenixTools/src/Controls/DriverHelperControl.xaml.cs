@@ -47,14 +47,9 @@ namespace PhoenixTools.Controls
                     string status;
                     if (installed) status = "Installed";
                     else status = "Not Found";
-                    void action()
-                    {
-                        // Appends on a new line after the existing label text.
-                        txtDriverStatus.Text += "\n" + status;
-                        progressDriverCheck.Visibility = Visibility.Hidden;
-
-                    }
-                    action();
+                    // Appends on a new line after the existing label text.
+                    txtDriverStatus.Text += "\n" + status;
+                    progressDriverCheck.Visibility = Visibility.Hidden;
                 }));
             });
             
@@ -78,8 +73,7 @@ namespace PhoenixTools.Controls
         {
             try
             {
-                var i = Utils.GetDriverInstaller(DriverType.Agm4010);
-                i.TryInstall();
+                Utils.GetDriverInstaller(DriverType.Agm4010).TryInstall();
                 Logger.Info("Serial driver for Phoenix installed successfully");
             }
             catch (Exception ex)

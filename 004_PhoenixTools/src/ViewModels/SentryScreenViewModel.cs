@@ -103,12 +103,12 @@ namespace PhoenixTools.ViewModels
                 if (Mode == SentryParsingMode.Skip)
                 {
                     // The counts are truncated to their low 8 bits. For example, 300 becomes 44.
-                    return new SentryPayoutConfig(true, _caseSensitive, (byte)_numberOfOccurrencesToSkip, (byte)0, _keyword);
+                    return new SentryPayoutConfig(true, _caseSensitive, (byte)_numberOfOccurrencesToSkip, 0, _keyword);
                 }
                 else if (Mode == SentryParsingMode.Exact)
                 {
                     // Exact mode always sends case sensitivity off and no keyword.
-                    return new SentryPayoutConfig(true, false, (byte)0, (byte)_lineNumberToParseOn, null);
+                    return new SentryPayoutConfig(true, false, 0, (byte)_lineNumberToParseOn, null);
                 }
                 return new SentryPayoutConfig(false, false, 0, 0, null);
             }

@@ -84,7 +84,6 @@ public class BaseScreen : UserControl, INotifyPropertyChanged
     #region properties
     public BaseScreen()
     {
-        var isInDesignMode = DesignerProperties.GetIsInDesignMode(this);
         // Both lists start empty so callers can read them without null checks. An empty
         // SupportedModels means the screen applies to every model.
         SupportedModels = new List<PhoenixModels>();

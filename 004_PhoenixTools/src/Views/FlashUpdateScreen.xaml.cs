@@ -28,8 +28,6 @@ public partial class FlashUpdateScreen : BaseScreen
     {
         InitializeComponent();
         ScreenTitle = "Firmware";
-        
-        var mainWindow = Application.Current.MainWindow;
     }
 
     private async void ExecuteFlashUpdate(string filePath)

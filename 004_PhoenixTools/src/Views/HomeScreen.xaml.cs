@@ -102,12 +102,12 @@ namespace PhoenixTools.Views
             Dipswitches.Clear();
             // Every member except None becomes a row. HasFlag reports On only when all of a
             // member's bits are set in the switch state.
-            foreach (var @as in Enum.GetValues(typeof(DipSwitches)).Cast<DipSwitches>().ToList().Where(x => x != DipSwitches.None))
+            foreach (var dipSwitch in Enum.GetValues(typeof(DipSwitches)).Cast<DipSwitches>().ToList().Where(x => x != DipSwitches.None))
             {
                 Dipswitches.Add(new DipState()
                 {
-                    Name = @as.GetEnumName(),
-                    IsOn = model.DipSwitchState.HasFlag(@as),
+                    Name = dipSwitch.GetEnumName(),
+                    IsOn = model.DipSwitchState.HasFlag(dipSwitch),
                 });
             }
             

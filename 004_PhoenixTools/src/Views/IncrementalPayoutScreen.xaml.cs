@@ -62,7 +62,7 @@ namespace PhoenixTools.Views
         {
             // The default of 5 is written to the printer at once, through the same path and
             // dialogs as Apply.
-            _viewModel.MaxPayout = 5;
+            _viewModel.MaxPayout = IncrementalPayoutViewModel.DefaultValue;
             return ApplyOnScreenChanges(printer);
         }
 

@@ -15,7 +15,6 @@ using ZenvoVo.Core;
 using ZenvoVo.Phoenix;
 using ZenvoVo.Phoenix.Configuration;
 using ZenvoVo.Phoenix.GamingTicket;
-using Extensions = ZenvoVo.Core.Extensions;
 
 namespace PhoenixTools.Views
 {
@@ -64,23 +63,23 @@ namespace PhoenixTools.Views
             // The dialog is not awaited, so the writes begin while it is open. Afterwards it stays
             // up with an exit button showing the outcome text.
             ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress);
-            string errParsing = string.Empty;
+            string statusMessage = string.Empty;
             //Send updates
-            foreach (var tticketModel in TicketEditors.Select(x => x.GenerateTicketModel()).ToList())
+            foreach (var ticketModel in TicketEditors.Select(x => x.GenerateTicketModel()).ToList())
             {
-                Logger.Trace(tticketModel);
-                result = await printer.WriteTicketSetupAsync(tticketModel);
+                Logger.Trace(ticketModel);
+                result = await printer.WriteTicketSetupAsync(ticketModel);
                 if (result != ReturnCode.SUCCESS)
                 {
-                    errParsing = $"Failed to save ticket layout:\n{result.GetEnumName()}";
-                    Logger.Error(errParsing);
+                    statusMessage = $"Failed to save ticket layout:\n{result.GetEnumName()}";
+                    Logger.Error(statusMessage);
                     break;
                 }
-                Logger.Info("Saved layout {0} okay", tticketModel.TicketType.GetEnumName());
+                Logger.Info("Saved layout {0} okay", ticketModel.TicketType.GetEnumName());
             }
 
             // Logos are written only after every layout succeeded.
-            if (string.IsNullOrEmpty(errParsing))
+            if (string.IsNullOrEmpty(statusMessage))
             {
                 //Logos
                 var logosToSend = LogoEditors.Select(x => x.LogoPath).ToArray();
@@ -88,22 +87,22 @@ namespace PhoenixTools.Views
                 result = await printer.WriteBitmapAsync(null, logosToSend);
                 if (result != ReturnCode.SUCCESS)
                 {
-                    errParsing = $"Failed to save bitmaps:\n{result.GetEnumName()}";
-                    Logger.Error(errParsing);
+                    statusMessage = $"Failed to save bitmaps:\n{result.GetEnumName()}";
+                    Logger.Error(statusMessage);
                 }
                 else
                 {
-                    errParsing = "New ticket layouts are saved!\nClick Test Print to try it out."; 
-                    Logger.Info(errParsing);
+                    statusMessage = "New ticket layouts are saved!\nClick Test Print to try it out."; 
+                    Logger.Info(statusMessage);
                 }
             }
             else
             {
-                Logger.Error("Skipping bitmap save, layout save had an errpr: {0}", errParsing);
+                Logger.Error("Skipping bitmap save, layout save had an errpr: {0}", statusMessage);
             }
 
-            // errParsing also holds the success text, so the dialog always shows one message.
-            progress.Message = errParsing;
+            // statusMessage also holds the success text, so the dialog always shows one message.
+            progress.Message = statusMessage;
             progress.ShowExitButton = true;
             progress.IsIndeterminate = false;
 

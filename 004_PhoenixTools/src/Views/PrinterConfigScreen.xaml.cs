@@ -92,7 +92,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
             return await printer.SetSerialConfigAsync(config);
         }
@@ -101,7 +101,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
             return await printer.SetFullEscPosOptionsAsync(config);
         }
@@ -110,7 +110,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
             return await printer.EnableWhitespaceTruncationAsync(enabled);
         }
@@ -122,7 +122,7 @@ namespace PhoenixTools.Views
             // logged, non-fatal result.
             if (printer == null || !_bluebirdModeSupported)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
             return await printer.SetBluebirdModeEnabledAsync(enabled);
         }
@@ -131,7 +131,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null || !_sentryDigitsSupported)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
             return await printer.SetNumberOfSentryDigitsAsync(digits);
         }
@@ -140,7 +140,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null || !_twentyFourHourClockSupported)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
 
             return await printer.SetTwentyFourHourClockAsync(enable);
@@ -150,7 +150,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null || !_minuteResolutionTimestampSupported)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
 
             return await printer.SetMinuteResolutionTimestampEnabledAsync(enable);
@@ -160,7 +160,7 @@ namespace PhoenixTools.Views
         {
             if (printer == null || !_banillaSNLockSupported)
             {
-                return await Task.FromResult(ReturnCode.IllegalArgument);
+                return ReturnCode.IllegalArgument;
             }
 
             return await printer.SetQuadavikSNLockedAsync(enable);
@@ -316,9 +316,9 @@ namespace PhoenixTools.Views
             }
 
             // Get values from combos on screen
-            var baudrate = Enumerable.ToList<BaudRates>(Enumerable.Cast<BaudRates>(Enum.GetValues(typeof(BaudRates))))
+            var baudrate = Enum.GetValues(typeof(BaudRates)).Cast<BaudRates>()
                 .First(x => x.GetEnumName().Equals(cmbBaud.SelectedItem.ToString().TrimStart('B')));
-            var parity = Enumerable.ToList<Parities>(Enumerable.Cast<Parities>(Enum.GetValues(typeof(Parities))))
+            var parity = Enum.GetValues(typeof(Parities)).Cast<Parities>()
                 .First(x => x.GetEnumName().Equals(cmbParity.SelectedItem.ToString()));
 
             var config = new SerialConfig
@@ -507,8 +507,7 @@ namespace PhoenixTools.Views
             SentryDigitsSupported = PhoenixBugMap.SupportsSentryDigits(revlev);
             // The count is read whatever SentryDigitsSupported is, and it feeds the NumericUpDown
             // through the binding.
-            var num = await printer.GetNumberOfSentryDigitsAsync();
-            NumberOfSentryDigits = num;
+            NumberOfSentryDigits = await printer.GetNumberOfSentryDigitsAsync();
 
             TwentyFourHourClockSupported = PhoenixBugMap.SupportsTwentyFourHourClock(revlev);
             toggleTwentyFourHourClock.IsOn = await printer.GetTwentyFourHourClockAsync();
@@ -588,9 +587,9 @@ namespace PhoenixTools.Views
 
             // Names are matched the same way as in ApplyOnScreenChanges, with leading 'B'
             // characters stripped from the baud name.
-            var baudrate = Enumerable.Cast<BaudRates>(Enum.GetValues(typeof(BaudRates)))
+            var baudrate = Enum.GetValues(typeof(BaudRates)).Cast<BaudRates>()
                 .First(x => x.GetEnumName().Equals(selectedBaud.TrimStart('B')));
-            var parity = Enumerable.Cast<Parities>(Enum.GetValues(typeof(Parities)))
+            var parity = Enum.GetValues(typeof(Parities)).Cast<Parities>()
                 .First(x => x.GetEnumName().Equals(selectedParity));
 
             var whitespaceTruncation = toggleWhitespace.IsOn;

@@ -22,9 +22,9 @@ namespace PhoenixTools.Views
         public ReportsScreen()
         {
             InitializeComponent();
-            // If the main window is not a MetroWindow, the 'as' cast leaves controller null.
-            var controller = Application.Current.MainWindow as MetroWindow; //Grab the metro window running the app
-            _mDialoger = new CustomDialogHelper(controller);
+            // If the main window is not a MetroWindow, the 'as' cast leaves window null.
+            var window = Application.Current.MainWindow as MetroWindow; //Grab the metro window running the app
+            _mDialoger = new CustomDialogHelper(window);
             ScreenTitle = "Reports";
         }
 
@@ -70,7 +70,6 @@ namespace PhoenixTools.Views
                 return ReturnCode.UNKNOWN;
             }
             var progress = new SafeProgressDialog {ExitButtonMessage = "Okay", IsIndeterminate = true, Title = "Erasing", Message = "Please wait..."};
-            progress.IsIndeterminate = true;
             // Not awaited: the dialog stays open while the books are erased.
             _ = ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress, ChildWindowManager.OverlayFillBehavior.FullWindow);
             var code = await MPrinter.ClearBooksDataAsync();

@@ -7,7 +7,6 @@ namespace PhoenixTools.Views
     using ZenvoVo.Core;
     using ZenvoVo.Dongle;
     using ZenvoVo.Phoenix.GamingTicket;
-    using Extensions = ZenvoVo.Core.Extensions;
 
     public partial class TestFunctionsScreen
     {
@@ -248,7 +247,7 @@ namespace PhoenixTools.Views
             }
 
             var rc = await MPrinter.EnableBurnInMonitoringAsync(true);
-            Logger.Info("Attempt to enable burn-in result: {0}", Extensions.GetEnumName(rc));
+            Logger.Info("Attempt to enable burn-in result: {0}", rc.GetEnumName());
 
             return rc == ReturnCode.Ok;
         }
