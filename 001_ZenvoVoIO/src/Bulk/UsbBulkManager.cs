@@ -40,9 +40,7 @@ namespace ZenvoVo.IO.Bulk
 
         private struct DeviceInstance
         {
-            // ReSharper disable once NotAccessedField.Local
             public readonly int DeviceIndex;
-            // ReSharper disable once NotAccessedField.Local
             public readonly UsbBulkDevice DevInstance;
 
             public DeviceInstance(int deviceIndex, UsbBulkDevice devInstance)
