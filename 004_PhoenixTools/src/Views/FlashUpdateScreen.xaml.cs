@@ -17,7 +17,7 @@ namespace PhoenixTools.Views;
 
 ///<summary>
 /// Screen for performing flash updates.
-/// Interaction logic for FlashUpdate.xaml
+/// Interaction logic for FlashUpdateScreen.xaml
 ///</summary>
 [SuppressMessage("StyleCop.CSharp.SpacingRules", "SA1027:TabsMustNotBeUsed", Justification = "Custom formatting used for ease of reading.")]
 public partial class FlashUpdateScreen : BaseScreen
